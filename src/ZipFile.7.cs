@@ -1,0 +1,795 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Text;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters.Binary;
+
+using TORTEZA.MailExaminerCommon;
+using TORTEZA.SysReader2Helper;
+using TORTEZA.SysMessagingItems;
+using Logger;
+
+namespace TORTEZA.OLMReader
+{
+    public partial class ZipFile
+    {
+        #region Init ZipLocalHeader
+
+        /// <summary>
+        /// Parses the 30-byte ZIP local file header at p_objZipEntry.StartOffset. It copies the
+        /// sizes and the UTF-8 name into the entry, then moves both StartOffsets past the name and
+        /// extra field so they point at the entry's data. For example, a header at offset 1000 with
+        /// a 20-byte name and a 28-byte extra field leaves StartOffset at 1000 + 30 + 20 + 28 =
+        /// 1078.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void init_ZipLocalHeader(ref ZipEntryOffset p_objZipEntry, ref ZipLocalHeader p_objHeader)
+        {
+            string sModule = "initZipLocalHeader";
+
+            byte[] bytesFromStreamReader = null;
+            byte[] blob_String = null;
+
+            FileStream fs = null;
+            BinaryReader streamReader = null;
+            long bytesRead = 0;
+            try
+            {
+                //Reinitialize
+                p_objHeader.Signature = 0x04034b50;
+
+                // Each call opens its own read-only stream on the archive, and the inner finally
+                // always closes it.
+                fs = new FileStream(FileName, FileMode.Open, FileAccess.Read);
+                fs.Position = p_objZipEntry.StartOffset;
+                streamReader = new BinaryReader(fs);
+                bytesFromStreamReader = new byte[30];
+                // The fixed part of a local header is always 30 bytes. Near the end of the file
+                // ReadBytes returns fewer bytes, and BitConverter then throws. That error is
+                // logged and the entry's StartOffset stays unchanged.
+                bytesFromStreamReader = streamReader.ReadBytes(30);
+                try
+                {
+                    bytesRead = 0;
+                    // The field order and widths follow the ZIP local header layout:
+                    // 4+2+2+2+2+2+4+4+4+2+2 = 30 bytes. BitConverter reads in machine byte order,
+                    // which matches the little-endian ZIP fields on little-endian machines.
+                    p_objHeader.Signature = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead); //sig
+                    bytesRead += 4;
+
+                    p_objHeader.Version = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //version
+                    bytesRead += 2;
+
+                    p_objHeader.GenPurposeFlag = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //flags
+                    bytesRead += 2;
+
+                    p_objHeader.CompressionMethod = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //compression
+                    bytesRead += 2;
+
+                    p_objHeader.LastModFileTime = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //File time
+                    bytesRead += 2;
+
+                    p_objHeader.LastModFileDate = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //File date
+                    bytesRead += 2;
+
+                    p_objHeader.Crc = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead); //CRC
+                    bytesRead += 4;
+
+                    p_objHeader.CompressedSize = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead);
+                    bytesRead += 4;
+
+                    p_objHeader.UncompressedSize = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead);
+                    bytesRead += 4;
+
+                    p_objHeader.FileNameLength = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead);
+                    bytesRead += 2;
+
+                    p_objHeader.ExtraFieldLength = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead);
+                    try
+                    {
+                        // The name follows directly after the fixed 30 bytes, so this read needs
+                        // no seek.
+                        blob_String = new byte[(int)p_objHeader.FileNameLength];
+                        blob_String = streamReader.ReadBytes((int)p_objHeader.FileNameLength);
+                        p_objZipEntry.int_compressed = p_objHeader.CompressedSize;
+                        p_objZipEntry.int_uncompressed = p_objHeader.UncompressedSize;
+                        p_objZipEntry.FileName = System.Text.Encoding.UTF8.GetString(blob_String);
+                    }
+                    catch (Exception ex)
+                    {
+                        m_objLogFile.LogError(CLASS_NAME, sModule, ex);
+                    }
+                    finally
+                    {
+                        blob_String = null;
+                    }
+                    // The extra field is skipped rather than parsed; only its length matters for
+                    // finding the data start.
+                    if (p_objHeader.ExtraFieldLength > 0)
+                    {
+                        streamReader.BaseStream.Position += p_objHeader.ExtraFieldLength;
+                    }
+                    // After this, the entry's StartOffset points at the data, not the header.
+                    // Running this method a second time on the same entry would therefore parse
+                    // data bytes as a header.
+                    p_objHeader.StartOffset = fs.Position;
+                    p_objZipEntry.StartOffset = fs.Position;
+                }
+                catch (Exception ex)
+                {
+                    m_objLogFile.LogError(CLASS_NAME, sModule, ex);
+                }
+                finally
+                {
+                    if (fs != null)
+                        fs.Close();
+                    fs = null;
+                    streamReader = null;
+                    bytesFromStreamReader = null;
+                    sModule = null;
+                    blob_String = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, sModule, ex);
+            }
+        }
+        #endregion
+
+        #region Read MailObject
+
+        /// <summary>
+        /// Looks the mail up first by folder id, then by mail id within that folder. It returns
+        /// null when processing is stopped or either id is unknown. Errors are logged, never
+        /// thrown.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Mail processMail(GetParams p_objGetParams, MailID p_objMailId)
+        {
+            string sModule = "processMail";
+            Mail p_objEmail = null;
+            ZipFileObjectEntry p_objZipEntry = null;
+            try
+            {
+                if (m_bStopProcess)
+                {
+                    return null;
+                }
+
+                if (m_objFolderWiseList.ContainsKey(p_objMailId.m_objFolderID.m_strFolderID))
+                {
+                    if (m_objFolderWiseList[p_objMailId.m_objFolderID.m_strFolderID].m_objMailList.ContainsKey(p_objMailId.m_strMailID))
+                    {
+                        p_objZipEntry = m_objFolderWiseList[p_objMailId.m_objFolderID.m_strFolderID].m_objMailList[p_objMailId.m_strMailID];
+                        p_objEmail = ReadMail2(p_objZipEntry, p_objGetParams);
+                        p_objZipEntry = null;
+                        // The caller's id is stamped on after reading, so the returned mail
+                        // carries the id it was requested by.
+                        p_objEmail.m_objMailID = p_objMailId;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, sModule, ex);
+            }
+            finally
+            {
+                p_objZipEntry = null;
+            }
+            return p_objEmail;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Mail GetMail(MailID p_objMailID)
+        {
+            // A null GetParams passes no filter or mode options to the reader.
+            Mail p_objMail = processMail(null, p_objMailID);
+            return p_objMail;
+        }
+        #endregion
+
+        #region Read MailObject With GetParams
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Mail GetMail(GetParams p_objGetParams, MailID p_objMailId)
+        {
+            Mail p_objEmail = processMail(p_objGetParams, p_objMailId);
+            return p_objEmail;
+        }
+
+        #endregion
+
+        #region Read MailObjectCollection
+
+        /// <summary>
+        /// Returns how many mails were found. The count rises for every mail read, whether or not a
+        /// handler is registered. The stop flag is checked before each id. A failure on one id is
+        /// logged and the loop moves on to the next.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetMailList(MailID[] p_objMailId)
+        {
+            string strMod = "GetMailList";
+            Mail p_objMail = null;
+            uint mailcount = 0;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return mailcount;
+
+                foreach (MailID p_objMailID in p_objMailId)
+                {
+                    try
+                    {
+                        if (m_bStopProcess == true)
+                            break;
+
+                        p_objMail = null;
+                        p_objMail = processMail(null, p_objMailID);
+                        if (p_objMail != null)
+                        {
+                            if (mailFoundHandler != null)
+                            {
+                                mailFoundHandler(p_objMail);
+                            }
+                            mailcount++;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        m_objLogFile.LogError(CLASS_NAME, strMod, ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            strMod = null;
+            return mailcount;
+        }
+
+        /// <summary>
+        /// Same as the overload without GetParams, but p_objGetParams is passed through to each
+        /// read.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetMailList(GetParams p_objGetParams, MailID[] p_objMailId)
+        {
+
+            string strMod = "GetMailList";
+            m_objLogFile.LogDebug("In: GetMailList with GetParams object");
+            uint mailcount = 0;
+            Mail p_objMail = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return mailcount;
+
+                foreach (MailID p_objMailID in p_objMailId)
+                {
+                    try
+                    {
+                        if (m_bStopProcess == true)
+                            break;
+
+                        p_objMail = null;
+                        p_objMail = processMail(p_objGetParams, p_objMailID);
+                        if (p_objMail != null)
+                        {
+                            if (mailFoundHandler != null)
+                            {
+                                mailFoundHandler(p_objMail);
+                            }
+                            mailcount++;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        m_objLogFile.LogError(CLASS_NAME, strMod + "[foreach mail id]", ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            finally
+            {
+                p_objMail = null;
+                strMod = null;
+            }
+            return mailcount;
+        }
+        #endregion
+
+        #region Get Attachment
+
+        /// <summary>
+        /// Returns null when stopped or when the id is not in m_objAttachmentsList. Attachments
+        /// whose extension is .eml or .msg, in any letter case, are opened as embedded messages
+        /// using the entry's folder path.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Attachment GetAttachment(AttachmentID p_objAttachmentId)
+        {
+            string strMod = "GetAttachment";
+            Attachment p_objAF = null;
+            AttachmentEntry p_objAEntry = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return null;
+
+                if (m_objAttachmentsList.ContainsKey(p_objAttachmentId.m_strAttachmentID))
+                {
+                    p_objAEntry = m_objAttachmentsList[p_objAttachmentId.m_strAttachmentID];
+                    p_objAF = new Attachment();
+                    ReadAttachment(p_objAEntry, ref p_objAF, null);
+                    try
+                    {
+                        // A failure while opening the embedded message is ignored, so the
+                        // attachment is still returned with its id set.
+                        if (p_objAF.Extension.ToLower().Equals(".eml") || p_objAF.Extension.ToLower().Equals(".msg"))
+                        {
+                            processEmbeddedAttachment(ref p_objAF, p_objAEntry.m_sFolderPath);
+                        }
+                    }
+                    catch (Exception) { }
+
+                    p_objAF.Attachment_ID = p_objAttachmentId;
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            finally
+            {
+                p_objAEntry = null;
+                strMod = null;
+            }
+            return p_objAF;
+        }
+
+        /// <summary>
+        /// Reads each attachment in turn and stops early once the stop flag is set.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetAttachmentsFromAttachmentIds(AttachmentID[] p_objAttachmentId)
+        {
+            string strMod = "GetAttachmentsFromAttachmentIds";
+            uint iCount = 0;
+            Attachment p_objAF = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return iCount;
+
+                foreach (AttachmentID attachmentId in p_objAttachmentId)
+                {
+                    if (m_bStopProcess == true)
+                        break;
+
+                    p_objAF = GetAttachment(attachmentId);
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main Method]", ex);
+            }
+            finally
+            {
+                p_objAF = null;
+                strMod = null;
+            }
+            return iCount;
+        }
+        #endregion
+
+        #region Get Calendar
+
+        /// <summary>
+        /// Scans every calendar entry in the appointment's folder for one whose id list holds the
+        /// appointment's unique id. When the calendar filter is on, applyFilter sets bIsOut to true
+        /// to keep the item; false turns the result into null.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AppointmentItem GetCalendar(GetParams p_objGetParams, AppointmentID p_objAppointmentId)
+        {
+            string strMod = "GetCalendar";
+            AppointmentItem p_objCalendar = null;
+            ZipFileObjectEntry p_objZipEntry = null;
+
+            try
+            {
+                if (m_bStopProcess == true)
+                    return null;
+
+                string p_sUniqueId = p_objAppointmentId.GetUniqueID();
+
+                if (m_objFolderWiseList.ContainsKey(p_objAppointmentId.m_objFolderID.m_strFolderID))
+                {
+                    SysToolsDictEnum<string, ZipFileObjectEntry> objEnumerator = m_objFolderWiseList[p_objAppointmentId.m_objFolderID.m_strFolderID].m_objListCalendar.GetEnumerator();
+                    objEnumerator.Reset();
+                    while (objEnumerator.MoveNext() && (m_bStopProcess == false))
+                    {
+                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        p_objZipEntry = pair.Value;
+                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        {
+                            p_objCalendar = new AppointmentItem();
+                            CreateCalendarOnDemand(p_objZipEntry, p_objAppointmentId, ref p_objCalendar, p_objGetParams.EnumMode);
+                            // The filter runs only after the item is fully built, because it
+                            // inspects the item's contents.
+                            if (p_objGetParams != null && p_objGetParams.ObjectFilter != null && p_objGetParams.ObjectFilter.bIsCalFilter == true)
+                            {
+                                bool bIsOut = false;
+                                SysReader2CommanMethods objRead2 = new SysReader2CommanMethods();
+                                objRead2.applyFilter(ref bIsOut, p_objGetParams, p_objCalendar, MailItemType.MIT_CALENDAR);
+                                objRead2 = null;
+                                if (!bIsOut)
+                                    p_objCalendar = null;
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Mail method]", ex);
+            }
+            strMod = null;
+            return p_objCalendar;
+        }
+        #endregion
+
+        #region Get Contact
+
+        /// <summary>
+        /// Returns the first contact entry in the folder whose id list holds the unique id, or
+        /// null. No filter is applied to contacts.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ContactItem GetContactObject(ContactID p_objContactID)
+        {
+            string strMod = "GetContactObject";
+            ContactItem p_objContactList = null;
+            ZipFileObjectEntry p_objZipEntry = null;
+            string p_sUniqueId = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return null;
+
+                p_sUniqueId = p_objContactID.GetUniqueID();
+
+                if (m_objFolderWiseList.ContainsKey(p_objContactID.m_objFolderID.m_strFolderID))
+                {
+                    SysToolsDictEnum<string, ZipFileObjectEntry> objEnumerator = m_objFolderWiseList[p_objContactID.m_objFolderID.m_strFolderID].m_objListContact.GetEnumerator();
+                    objEnumerator.Reset();
+                    while (objEnumerator.MoveNext() && (m_bStopProcess == false))
+                    {
+                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        p_objZipEntry = pair.Value;
+                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        {
+                            p_objContactList = new ContactItem();
+                            CreateContactOnDemand(p_objZipEntry, p_objContactID, ref p_objContactList);
+                            p_objContactList.Contact_ID = p_objContactID;
+                            // Ids are unique within a folder, so the scan ends at the first match.
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main Method]", ex);
+            }
+            strMod = null;
+            return p_objContactList;
+        }
+        #endregion
+
+        #region Get Task
+
+        /// <summary>
+        /// Returns the first matching task in the folder, or null. When bIsTaskFilter is set, a
+        /// task the filter rejects also gives null.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskItem GetTaskObject(GetParams p_objGetParams, TaskID p_objTaskID)
+        {
+            string strMod = "GetTaskObject";
+            TaskItem p_objTask = null;
+            ZipFileObjectEntry p_objZipEntry = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return null;
+
+                string p_sUniqueId = p_objTaskID.GetUniqueID();
+
+                if (m_objFolderWiseList.ContainsKey(p_objTaskID.m_objFolderID.m_strFolderID))
+                {
+                    SysToolsDictEnum<string, ZipFileObjectEntry> objEnumerator = m_objFolderWiseList[p_objTaskID.m_objFolderID.m_strFolderID].m_objListTask.GetEnumerator();
+                    objEnumerator.Reset();
+                    while (objEnumerator.MoveNext() && (m_bStopProcess == false))
+                    {
+                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        p_objZipEntry = pair.Value;
+                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        {
+                            p_objTask = new TaskItem();
+                            CreateTaskOnDemand(p_objZipEntry, p_objTaskID, ref p_objTask);
+                            p_objTask.Task_ID = p_objTaskID;
+                            if (p_objGetParams != null && p_objGetParams.ObjectFilter != null && p_objGetParams.ObjectFilter.bIsTaskFilter == true)
+                            {
+                                bool bIsOut = false;
+                                SysReader2CommanMethods objRead2 = new SysReader2CommanMethods();
+                                objRead2.applyFilter(ref bIsOut, p_objGetParams, p_objTask, MailItemType.MIT_TASK);
+                                objRead2 = null;
+                                if (!bIsOut)
+                                    p_objTask = null;
+                            }
+                            // The loop breaks even when the filter rejected the task, so later
+                            // entries are never tried.
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            strMod = null;
+            return p_objTask;
+        }
+
+        #endregion
+
+        #region Get Note
+
+        /// <summary>
+        /// A note is counted only when a handler is registered and the note was found. With no
+        /// handler the result is always 0. The stop flag is checked inside getNote, not here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint getNoteList(GetParams p_objGetParams, NoteID[] p_objNoteID)
+        {
+            string strMod = "getNoteList";
+            uint count = 0;
+            NoteItem p_objNote = null;
+            try
+            {
+                foreach (NoteID p_objNId in p_objNoteID)
+                {
+                    p_objNote = getNote(p_objGetParams, p_objNId);
+                    if ((noteFoundHandler != null) && (p_objNote != null))
+                    {
+                        noteFoundHandler(p_objNote);
+                        count++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod, ex);
+            }
+            finally
+            {
+                p_objNote = null;
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Returns the first note entry in the folder whose id list holds the unique id, or null.
+        /// Notes are not filtered.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public NoteItem getNote(GetParams p_objGetParams, NoteID p_objNoteID)
+        {
+            string strMod = "getNote";
+            NoteItem p_objNoteItem = null;
+            ZipFileObjectEntry p_objZipEntry = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return null;
+
+                string p_sUniqueId = p_objNoteID.GetUniqueID();
+
+                if (m_objFolderWiseList.ContainsKey(p_objNoteID.m_objFolderID.m_strFolderID))
+                {
+                    SysToolsDictEnum<string, ZipFileObjectEntry> objEnumerator = m_objFolderWiseList[p_objNoteID.m_objFolderID.m_strFolderID].m_objListNote.GetEnumerator();
+                    objEnumerator.Reset();
+
+                    while (objEnumerator.MoveNext() && (m_bStopProcess == false))
+                    {
+                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        p_objZipEntry = pair.Value;
+                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        {
+                            p_objNoteItem = new NoteItem();
+                            createNoteOnDemand(p_objZipEntry, p_objNoteID, ref p_objNoteItem);
+                            p_objNoteItem.Note_ID = p_objNoteID;
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            return p_objNoteItem;
+        }
+        #endregion
+
+        #region Get CalendarList
+        /// <summary>
+        /// Counts only appointments that are both found and passed to a registered handler. An
+        /// appointment the filter drops counts as not found.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetCalendarList(GetParams p_objGetParams, AppointmentID[] p_objCalenaderID)
+        {
+            string strMod = "GetCalendarList";
+            uint count = 0;
+            AppointmentItem p_objContact = null;
+            try
+            {
+                foreach (AppointmentID p_objCalId in p_objCalenaderID)
+                {
+                    p_objContact = GetCalendar(p_objGetParams, p_objCalId);
+                    if ((calendarFoundHandler != null) && (p_objContact != null))
+                    {
+                        calendarFoundHandler(p_objContact);
+                        count++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            finally
+            {
+                p_objContact = null;
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Counts only contacts that are both found and passed to a registered handler.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetContactList(ContactID[] p_objContactID)
+        {
+            string strMod = "GetContactList";
+            uint count = 0;
+            ContactItem p_objContact = null;
+            try
+            {
+                foreach (ContactID p_objConId in p_objContactID)
+                {
+                    p_objContact = GetContactObject(p_objConId);
+                    if ((contactFoundHandler != null) && (p_objContact != null))
+                    {
+                        contactFoundHandler(p_objContact);
+                        count++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            finally
+            {
+                p_objContact = null;
+            }
+            return count;
+        }
+
+        /// <summary>
+        /// Counts only tasks that are both found, past the filter, and passed to a registered
+        /// handler.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public uint GetTaskList(GetParams p_objGetParams, TaskID[] p_objTaskId)
+        {
+            string strMod = "GetTaskList";
+            uint count = 0;
+            TaskItem p_objTask = null;
+            try
+            {
+                foreach (TaskID tId in p_objTaskId)
+                {
+                    p_objTask = GetTaskObject(p_objGetParams, tId);
+                    if ((taskFoundHandler != null) && (p_objTask != null))
+                    {
+                        taskFoundHandler(p_objTask);
+                        count++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
+            }
+            finally
+            {
+                p_objTask = null;
+            }
+            return count;
+        }
+        #endregion
+
+        #region Serialise
+        /// <summary>
+        /// Saves the reader's scanned state. It returns false when stopped, when m_sPathToSave is
+        /// empty, or on any error. An error can leave a partly written file behind.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Serialize(string p_strSerialiseFilePath, ref Guid p_oReaderId)
+        {
+            string strModule = "Serialize";
+            Stream streamWrite = null;
+            BinaryFormatter binaryWrite = null;
+            string strExtractPath = null;
+            try
+            {
+                if (m_bStopProcess == true)
+                    return false;
+
+                binaryWrite = new BinaryFormatter();
+                strExtractPath = m_sPathToSave;
+                if (string.IsNullOrEmpty(strExtractPath))
+                    return false;
+
+                // m_sPathToSave is only checked as a precondition here; the file is written to the
+                // path the caller passes.
+                strExtractPath = p_strSerialiseFilePath;
+                // FileMode.Create overwrites an existing file at this path.
+                streamWrite = File.Open(strExtractPath, FileMode.Create);
+                // Objects are written in sequence with no header. Whatever loads the file must
+                // deserialize them in exactly this order and with these types: the reader id, the
+                // file name, the save path, the folder list, the attachment list, the folder-wise
+                // list, the scan object, and the mailbox.
+                binaryWrite.Serialize(streamWrite, p_oReaderId);
+                binaryWrite.Serialize(streamWrite, this.FileName);
+                binaryWrite.Serialize(streamWrite, m_sPathToSave);
+                binaryWrite.Serialize(streamWrite, m_objFolderList);
+                binaryWrite.Serialize(streamWrite, m_objAttachmentsList);
+                binaryWrite.Serialize(streamWrite, m_objFolderWiseList);
+                binaryWrite.Serialize(streamWrite, m_objScanObject);
+                binaryWrite.Serialize(streamWrite, m_objMailbox);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                m_objLogFile.LogError(CLASS_NAME, strModule, ex);
+                return false;
+            }
+            finally
+            {
+                if (streamWrite != null)
+                    streamWrite.Close();
+                streamWrite = null;
+                binaryWrite = null;
+                strExtractPath = null;
+                strModule = null;
+            }
+        }
+        #endregion
+    }
+}
