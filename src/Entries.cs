@@ -3,7 +3,6 @@ namespace TORTEZA.OLMReader
   using System;
   using System.Collections;
 
-  using TORTEZA.Reader;
   using TORTEZA.SysMessagingItems;
   using TORTEZA.Logger;
   using MessagingHelper;

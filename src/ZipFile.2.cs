@@ -857,7 +857,7 @@ namespace TORTEZA.OLMReader
                     try
                     {
                         #region MyRegion
-                        PrinoVexDictEnum<string, AttachmentEntry> l_objAttachmentEnum = m_objAttachmentsList.GetEnumerator();
+                        SysToolsDictEnum<string, AttachmentEntry> l_objAttachmentEnum = m_objAttachmentsList.GetEnumerator();
                         l_objAttachmentEnum.Reset();
                         while (l_objAttachmentEnum.MoveNext())
                         {
@@ -1029,7 +1029,7 @@ namespace TORTEZA.OLMReader
                     #region code to chk if duplicate folders
                     try
                     {
-                        PrinoVexDictEnum<string, Folder> l_objFolderEnum = m_objFolderList.GetEnumerator();
+                        SysToolsDictEnum<string, Folder> l_objFolderEnum = m_objFolderList.GetEnumerator();
                         l_objFolderEnum.Reset();
                         while (l_objFolderEnum.MoveNext())
                         {

@@ -10,7 +10,6 @@ namespace TORTEZA.OLMReader
 	using TORTEZA.SysMessagingItems;
 	using System.Collections;
 	using System.Diagnostics;
-	using TORTEZA.Reader2;
 	using System.Runtime.InteropServices;
 	using System.Runtime.CompilerServices;
 	

@@ -9,10 +9,7 @@ using TORTEZA.Logger;
 using MailBee;
 using MailBee.Mime;
 using TORTEZA.SysMessagingItems;
-using MailBee.ImapMail;
-using MailBee.AntiSpam;
 using System.Security.Cryptography;
-using TORTEZA.Reader1;
 using Microsoft.Win32;
 
 namespace TORTEZA.OLMReader

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using TORTEZA.EDRM2.OLM.Reader;
 using System.Collections;
 
 using TORTEZA.SysMessagingItems;
@@ -13,10 +12,8 @@ using System.Xml.Serialization;
 
 using System.IO;
 
-using TORTEZA.SYSReaderHelper;
 using TORTEZA.SysReader2Helper;
 
-using MessagingHelper;
 
 namespace TORTEZA.OLMReader
 {
@@ -687,7 +684,7 @@ namespace TORTEZA.OLMReader
                             // Only a present completion date marks the task complete; otherwise
                             // Complete and Status keep their defaults.
                             p_objTaskItem.Complete = true;
-                            p_objTaskItem.Status = Status.TaskStatus_Complete;
+                            p_objTaskItem.Status = TORTEZA.SysMessagingItems.Status.TaskStatus_Complete;
                         }
 
                         if (RetrieveProperties("OPFTaskCopyDueDateTime", taskRoot) != "")

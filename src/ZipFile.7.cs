@@ -10,7 +10,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.SysReader2Helper;
 using TORTEZA.SysMessagingItems;
-using Logger;
+using TORTEZA.Logger;
 
 namespace TORTEZA.OLMReader
 {
@@ -377,6 +377,12 @@ namespace TORTEZA.OLMReader
                         break;
 
                     p_objAF = GetAttachment(attachmentId);
+                    if (p_objAF != null)
+                    {
+                        if (attachmentFoundHandler != null)
+                            attachmentFoundHandler(p_objAF);
+                        iCount++;
+                    }
                 }
             }
             catch (Exception ex)

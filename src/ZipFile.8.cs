@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysReader2Helper;
-using Logger;
+using TORTEZA.Logger;
 
 namespace TORTEZA.OLMReader
 {
@@ -217,7 +217,7 @@ namespace TORTEZA.OLMReader
                     #endregion
 
                     #region read notes
-                    if (m_objScanObject.m_bTask)
+                    if (m_objScanObject.m_bNote)
                     {
                         if (m_objFolderWiseList[p_objFolderIds.m_strFolderID].m_objListNote.Count > 0)
                         {
@@ -277,7 +277,7 @@ namespace TORTEZA.OLMReader
         public uint GetFolderItems(FolderID p_objFolderIds)
         {
             uint uiEmailCount = 0;
-            uiEmailCount = ProcessFolderItem(null, p_objFolderIds);
+            uiEmailCount = ProcessFolderItem(new TORTEZA.MailExaminerCommon.GetParams(), p_objFolderIds);
             return uiEmailCount;
         }
 

@@ -7,9 +7,7 @@ using System.Threading;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.SysReader2Helper;
-using TORTEZA.PrinoVexReader2Helper;
 using TORTEZA.Logger;
-using TORTEZA.MboxHelper;
 using TORTEZA.MemoryMappedFiles;
 using System.Collections.Generic;
 
@@ -38,18 +36,6 @@ namespace TORTEZA.OLMReader
 
         #region Events
 
-        public delegate void MailFoundDel(PrinoVexListViewItem item);
-        public delegate void FolderFoundDel(TORTEZA.PrinoVexTreeView.PrinoVexTreeViewItem _oFolderTreeViewItem);
-        public delegate void AttachmentFoundDel(
-            PrinoVexListViewItem p_oPrinoVexListViewItem);
-        public delegate void CalendarFoundDel(PrinoVexListViewItem item);
-        public delegate void ContactFoundDel(PrinoVexListViewItem item);
-        public delegate void TaskFoundDel(PrinoVexListViewItem item);
-        public delegate void NoteFoundDel(PrinoVexListViewItem item);
-        public delegate void JournalFoundDel(PrinoVexListViewItem item);
-        public delegate void UpdatePercentage(int percentage);
-        public delegate void MailboxFound(Mailbox _ObjMailbox, bool p_bIsCompleted, bool p_bIsCalledFromAcessDB);
-        public delegate void FolderItemsCompletion(ClsFolderCompletion p_objClsFolderCompleted);
         public static Logger.ExceptionLogger m_objLogFile = null;
         public string CLASS_NAME = "ZipFile Class";
 

@@ -4,14 +4,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml;
-using Logger;
+using TORTEZA.Logger;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysReader2Helper;
 using MailBee.Mime;
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.MessagingHelper;
-using TORTEZA.Reader;
-using TORTEZA.Reader2;
 using Attachment = TORTEZA.SysMessagingItems.Attachment;
 
 namespace TORTEZA.OLMReader
@@ -145,11 +143,11 @@ namespace TORTEZA.OLMReader
                         // Priority values 2, 3 and 4 map to Low, Normal and High. Any other number
                         // leaves Importance unchanged, and non-numeric text is logged.
                         if (intPriority == 2)
-                            p_objEmailItem.Importance = Importance.Low;
+                            p_objEmailItem.Importance = TORTEZA.SysMessagingItems.Importance.Low;
                         else if (intPriority == 3)
-                            p_objEmailItem.Importance = Importance.Normal;
+                            p_objEmailItem.Importance = TORTEZA.SysMessagingItems.Importance.Normal;
                         else if (intPriority == 4)
-                            p_objEmailItem.Importance = Importance.High;
+                            p_objEmailItem.Importance = TORTEZA.SysMessagingItems.Importance.High;
                     }
                     catch (Exception ex) { m_objLogFile.LogError(CLASS_NAME, strMethodName + "[OPFMessageGetPriority]:Set Eml MessageID", ex); }
                 }
@@ -892,6 +890,7 @@ namespace TORTEZA.OLMReader
                     m_objAttachProp.StrRawFilePath = p_objZipFileEntry.m_objOffsetEntry.FileName;
 
                     p_strFileName = p_objZipFileEntry.m_strFileName;
+                    p_objAttachment.Attachment_ID = p_objZipFileEntry.m_objId;
                     p_objAttachment.FileName = p_objZipFileEntry.m_strFileName;
                     if (!string.IsNullOrEmpty(p_objZipFileEntry.m_sContentID))
                     {

@@ -186,6 +186,9 @@ namespace TORTEZA.OLMReader
             m_objZipFile.eTask -= new ZipFile.TaskFoundDel(this.TaskFound);
             m_objZipFile.eTask += new ZipFile.TaskFoundDel(this.TaskFound);
 
+            m_objZipFile.eNote -= new ZipFile.NoteFoundDel(this.NoteFound);
+            m_objZipFile.eNote += new ZipFile.NoteFoundDel(this.NoteFound);
+
             m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
             m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
 
@@ -329,6 +332,23 @@ namespace TORTEZA.OLMReader
             {
                 if (eTask != null)
                     eTask(p_obj);
+            }
+            catch (Exception)
+            {
+                //In case of an error do not do any thing as this should not crash main app.
+            }
+        }
+
+        /// <summary>
+        /// calls the note found
+        /// </summary>
+        /// <param name="p_obj"></param>
+        private void NoteFound(object p_obj)
+        {
+            try
+            {
+                if (eNote != null)
+                    eNote(p_obj);
             }
             catch (Exception)
             {
@@ -874,6 +894,9 @@ namespace TORTEZA.OLMReader
 
                 m_objZipFile.eTask -= new ZipFile.TaskFoundDel(this.TaskFound);
                 m_objZipFile.eTask += new ZipFile.TaskFoundDel(this.TaskFound);
+
+                m_objZipFile.eNote -= new ZipFile.NoteFoundDel(this.NoteFound);
+                m_objZipFile.eNote += new ZipFile.NoteFoundDel(this.NoteFound);
 
                 m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
                 m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);

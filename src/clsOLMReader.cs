@@ -1,14 +1,9 @@
 using System;
 using System.Collections;
 using System.IO;
-using TORTEZA.S2Logger;
-using TORTEZA.SysMemoryMappedFilesLib;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysReader2Helper;
 using System.Runtime.InteropServices;
-using RDNZipReader;
-using System.Reader;
-using MESSAGINGHELPERLib;
 
 namespace TORTEZA.OLMReader
 {
