@@ -123,7 +123,9 @@ namespace MailBee.Mime
             objMessage.Body = objBody.ToMessageBody();
             using (MemoryStream objStream = new MemoryStream())
             {
-                objMessage.WriteTo(FormatOptions.Default, objStream);
+                FormatOptions objOptions = FormatOptions.Default.Clone();
+                objOptions.NewLineFormat = NewLineFormat.Dos;
+                objMessage.WriteTo(objOptions, objStream);
                 return objStream.ToArray();
             }
         }
