@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Threading;
 using TORTEZA.MailExaminerCommon;
 using TORTEZA.OLMReader;
 using TORTEZA.SysMessagingItems;
@@ -21,7 +20,6 @@ namespace TORTEZA.OLMReader.Example
                 Console.Error.WriteLine("usage: Example.exe <file.olm> <output folder>");
                 return 2;
             }
-            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
             ScanParams objScanParams = new ScanParams();
             objScanParams.m_iNumOfThreadsInPool = 1;
