@@ -35,6 +35,7 @@ namespace TORTEZA.OLMReader.Example
                 + (((AppointmentItem)p_obj).IsRecurring ? " (" + ((AppointmentItem)p_obj).RecurrenceString + ")" : ""));
             objReader.eTask += p_obj => Console.WriteLine("task        " + ((TaskItem)p_obj).Subject);
             objReader.eNote += p_obj => Console.WriteLine("note        " + ((NoteItem)p_obj).Subject);
+            objReader.eGetMailBox += p_obj => Console.WriteLine("mailbox     " + ((Mailbox)p_obj).m_strMailboxName);
             objReader.ePecentage += p_iPercent => Console.WriteLine("progress    " + p_iPercent + "%");
             objReader.eStopProcess += () => Console.WriteLine("stopped");
 

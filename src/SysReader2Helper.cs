@@ -72,7 +72,6 @@ namespace TORTEZA.SysReader2Helper
         public V this[K p_objKey]
         {
             get { return m_objDictionary[p_objKey]; }
-            set { m_objDictionary[p_objKey] = value; }
         }
 
         public void Add(K p_objKey, V p_objValue)
@@ -99,7 +98,7 @@ namespace TORTEZA.SysReader2Helper
         private Dictionary<K, V> m_objDictionary;
         private IEnumerator<KeyValuePair<K, V>> m_objEnumerator;
 
-        public SysToolsDictEnum(Dictionary<K, V> p_objDictionary)
+        internal SysToolsDictEnum(Dictionary<K, V> p_objDictionary)
         {
             m_objDictionary = p_objDictionary;
             Reset();
