@@ -197,6 +197,22 @@ namespace TORTEZA.OLMReader.Tests
             return ScanParamsFor(MailItemType.EMAIL, MailItemType.Contact, MailItemType.Calender, MailItemType.Task, MailItemType.Note);
         }
 
+        /// <summary>
+        /// GetParams whose ObjectFilter keeps items of p_objType dated from p_dtFrom to p_dtTo.
+        /// </summary>
+        public static GetParams Filter(MailItemType p_objType, DateTime p_dtFrom, DateTime p_dtTo)
+        {
+            ObjectFilterOptions objFilter = new ObjectFilterOptions();
+            objFilter.bIsEmailFilter = p_objType == MailItemType.EMAIL;
+            objFilter.bIsCalFilter = p_objType == MailItemType.Calender;
+            objFilter.bIsTaskFilter = p_objType == MailItemType.Task;
+            objFilter.m_dtFromDate = p_dtFrom;
+            objFilter.m_dtToDate = p_dtTo;
+            GetParams objParams = new GetParams();
+            objParams.ObjectFilter = objFilter;
+            return objParams;
+        }
+
         public static Mailbox NewMailbox()
         {
             return new Mailbox("reader-1", "mailbox-1", "Box");

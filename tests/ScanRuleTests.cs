@@ -97,14 +97,7 @@ namespace TORTEZA.OLMReader.Tests
             DateTime dtDue = objScan.m_objTasks.Single().DueDate;
 
             Func<DateTime, DateTime, TaskItem> GetFiltered = (p_dtFrom, p_dtTo) =>
-            {
-                GetParams objParams = new GetParams();
-                objParams.ObjectFilter = new ObjectFilterOptions();
-                objParams.ObjectFilter.bIsTaskFilter = true;
-                objParams.ObjectFilter.m_dtFromDate = p_dtFrom;
-                objParams.ObjectFilter.m_dtToDate = p_dtTo;
-                return objScan.m_objReader.GetTask(objParams, objID);
-            };
+                objScan.m_objReader.GetTask(OlmArchive.Filter(MailItemType.Task, p_dtFrom, p_dtTo), objID);
             Assert.NotNull(GetFiltered(dtDue, dtDue));
             Assert.Null(GetFiltered(dtDue.AddSeconds(1), DateTime.MaxValue));
             Assert.Null(GetFiltered(DateTime.MinValue, dtDue.AddSeconds(-1)));

@@ -16,19 +16,6 @@ namespace TORTEZA.OLMReader.Tests
     /// </summary>
     public class ZipReaderJobTests
     {
-        private static GetParams Filter(MailItemType p_objType, DateTime p_dtFrom, DateTime p_dtTo)
-        {
-            ObjectFilterOptions objFilter = new ObjectFilterOptions();
-            objFilter.bIsEmailFilter = p_objType == MailItemType.EMAIL;
-            objFilter.bIsCalFilter = p_objType == MailItemType.Calender;
-            objFilter.bIsTaskFilter = p_objType == MailItemType.Task;
-            objFilter.m_dtFromDate = p_dtFrom;
-            objFilter.m_dtToDate = p_dtTo;
-            GetParams objParams = new GetParams();
-            objParams.ObjectFilter = objFilter;
-            return objParams;
-        }
-
         [Fact]
         public void ReadZipEML_ReportsEveryItemKindAndWritesOneEmlPerMail()
         {
@@ -115,7 +102,7 @@ namespace TORTEZA.OLMReader.Tests
             Assert.Equal(new[] { "Ideas", "Shopping" }, objScan.m_objNotes.Select(p_objNote => p_objNote.Subject).OrderBy(p_str => p_str));
 
             objScan.Clear();
-            GetParams objFromSecond = Filter(MailItemType.EMAIL, new DateTime(2024, 3, 2), DateTime.MaxValue);
+            GetParams objFromSecond = OlmArchive.Filter(MailItemType.EMAIL, new DateTime(2024, 3, 2), DateTime.MaxValue);
             Assert.Equal(1u, objScan.m_objReader.GetFolderItems(objFromSecond, objScan.FolderAt("\\Inbox\\")));
             Assert.Equal("Lunch", objScan.m_objMails.Single().Subject);
         }
@@ -137,7 +124,7 @@ namespace TORTEZA.OLMReader.Tests
             Assert.True(objMail.Size > objMail.TransportMessageHeader.Length);
             Assert.Equal(objMail.MD5, objScan.m_objReader.GetMail(objReportID).MD5);
             Assert.NotEqual(objMail.MD5, objScan.m_objReader.GetMail(objLunchID).MD5);
-            Assert.Null(objScan.m_objReader.GetMail(Filter(MailItemType.EMAIL, new DateTime(2025, 1, 1), DateTime.MaxValue), objReportID));
+            Assert.Null(objScan.m_objReader.GetMail(OlmArchive.Filter(MailItemType.EMAIL, new DateTime(2025, 1, 1), DateTime.MaxValue), objReportID));
 
             Assert.Equal(2u, objScan.m_objReader.GetMailList(new[] { objReportID, objLunchID }));
             Assert.Equal(2, objScan.m_objMails.Count);
@@ -172,7 +159,7 @@ namespace TORTEZA.OLMReader.Tests
             Assert.Equal("Room 1", objStandUp.Location);
             Assert.Equal(strRecurrence, objStandUp.RecurrenceString);
 
-            Assert.Equal(1u, objScan.m_objReader.GetCalendarList(Filter(MailItemType.Calender, new DateTime(2024, 3, 10), DateTime.MaxValue), arrIDs));
+            Assert.Equal(1u, objScan.m_objReader.GetCalendarList(OlmArchive.Filter(MailItemType.Calender, new DateTime(2024, 3, 10), DateTime.MaxValue), arrIDs));
             Assert.Equal("Budget review", objScan.m_objAppointments.Single().Subject);
         }
 
