@@ -503,8 +503,10 @@ namespace TORTEZA.OLMReader
                             // The loop stops 6 bytes short of the buffer end because the marker
                             // check reads up to index + 5. Adding 6 moves the position past the
                             // bytes skipped here, and the 5-byte step back above then re-reads
-                            // them.
-                            if ((i + 6 >= bytMailData.Length) || m_bStopProcess)
+                            // them. It also stops at the chunk end, because the next worker
+                            // queues the entries from there.
+                            if ((i + 6 >= bytMailData.Length) || m_bStopProcess
+                                || lCurrentChunk >= oThreadParams.m_lEndChunk)
                             {
                                 lCurrentChunk += 6;
                                 break;
@@ -566,8 +568,9 @@ namespace TORTEZA.OLMReader
 
 
                 // After the main scan, one entry may still be open with no closing header inside
-                // this chunk. The region from its start is scanned again to look for a closing
-                // header before the chunk end.
+                // this chunk. The region from its start is read again, up to one buffer past the
+                // chunk end, to find its closing header; the entries after that header belong to
+                // the next worker.
                 if (lZipEntryOffset >= 0
                     && lZipEntryOffset < oThreadParams.m_lTotalFileSize
                     && lZipEntryEndOffset == -1
@@ -619,6 +622,9 @@ namespace TORTEZA.OLMReader
                                             objZipEntryOffset = null;
                                             m_objDqueueWaitEvent.Set();
                                         }
+                                        // The open entry is queued; the next worker queues the rest.
+                                        bisCheckZipName = true;
+                                        break;
                                     }
 
                                     bisZipEntryStarted = true;

@@ -29,6 +29,31 @@ namespace TORTEZA.OLMReader.Tests
         }
 
         [Fact]
+        public void AScanWithSeveralThreadsRaisesEachMailOnceAcrossTheChunkBoundary()
+        {
+            // Two stored fillers put the ten mails around the middle of an archive just over the
+            // threading size, where two workers' chunks meet.
+            OlmArchive objArchive = new OlmArchive().Add("Local/filler_1.bin", new byte[ZipFile.INT_MIN_SIZE_FOR_THREADING / 2]);
+            string[] arrSubjects = Enumerable.Range(1, 10).Select(p_iMail => "Mail " + p_iMail).ToArray();
+            foreach (string strSubject in arrSubjects)
+                objArchive.Add(OlmArchive.MESSAGES + "Inbox/message_" + strSubject.Substring(5) + ".xml",
+                    OlmArchive.Mail(strSubject, "a@example.com", "b@example.com", "2024-03-01T09:30:00", "Body"));
+            string strArchive = objArchive.Add("Local/filler_2.bin", new byte[ZipFile.INT_MIN_SIZE_FOR_THREADING / 2]).Write();
+            try
+            {
+                ScanParams objParams = OlmArchive.ScanParamsFor(MailItemType.EMAIL);
+                objParams.m_iNumOfThreadsInPool = 2;
+                RecordingReader objScan = RecordingReader.Scanned(strArchive, objParams);
+
+                Assert.Equal(arrSubjects.OrderBy(p_strSubject => p_strSubject), objScan.m_objMails.Select(p_objMail => p_objMail.Subject).OrderBy(p_strSubject => p_strSubject));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(strArchive), true);
+            }
+        }
+
+        [Fact]
         public void AMailsFolderChainComesFromItsEntryName()
         {
             string strArchive = new OlmArchive()
