@@ -565,9 +565,6 @@ namespace TORTEZA.OLMReader
                 else
                     sXmlData = Encoding.UTF8.GetString(b);
 
-                // This replacement is applied to every document before parsing, so every "]>" in
-                // the text becomes "]/>", not only one at a markup boundary.
-                sXmlData = sXmlData.Replace("]>", "]/>");
                 try
                 {
                     p_oXmlDoc.LoadXml(sXmlData);
@@ -576,7 +573,8 @@ namespace TORTEZA.OLMReader
                 {
                     try
                     {
-                        // The second attempt parses the same unchanged text.
+                        // As for notes and tasks, only the retry turns every "]>" into "]/>".
+                        sXmlData = sXmlData.Replace("]>", "]/>");
                         p_oXmlDoc.LoadXml(sXmlData);
                     }
                     catch (Exception e)
@@ -623,6 +621,7 @@ namespace TORTEZA.OLMReader
             catch (Exception ee)
             {
                 m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Load XML]", ee);
+                bRet = false;
             }
             finally
             {
@@ -951,6 +950,8 @@ namespace TORTEZA.OLMReader
                     }
                     finally
                     {
+                        if (l_objAttachmentStream != null)
+                            l_objAttachmentStream.Close();
                         l_objAttachmentStream = null;
                         l_oAttachmentEntry = null;
                         // Clearing this variable does not stop the foreach, which keeps its own

@@ -101,15 +101,14 @@ namespace TORTEZA.OLMReader
 
                 try
                 {
-                    // Every "]>" is rewritten as "]/>" before parsing. The same rewrite is done in
-                    // the on-demand reload and in the calendar readers, so the text that is parsed
-                    // stays the same in both places.
-                    strContactContentBuilder = strContactContentBuilder.Replace("]>", "]/>");
                     contactXMLDOC.LoadXml(strContactContentBuilder);
                 }
                 catch (Exception exception)
                 {
                     m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Exception in loading the contact XML :]", exception);
+                    // Only text that fails to parse has every "]>" rewritten as "]/>" before it is
+                    // split. The on-demand reload does the same, so both read the same pieces.
+                    strContactContentBuilder = strContactContentBuilder.Replace("]>", "]/>");
                     // If the whole entry cannot be parsed, it is split into smaller XML pieces and
                     // each one is loaded on its own. A piece that still fails is logged and
                     // skipped, and the other pieces are still read.
@@ -320,12 +319,12 @@ namespace TORTEZA.OLMReader
 
                 try
                 {
-                    strContentBuilder = strContentBuilder.Replace("]>", "]/>");
                     contactXMLDOC.LoadXml(strContentBuilder);
                 }
                 catch (Exception exception)
                 {
                     m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "Exception in loading the contact XML::::::::::::", exception);
+                    strContentBuilder = strContentBuilder.Replace("]>", "]/>");
                     SplittingXMLContent(strContentBuilder, ref arrContactXML);
                     for (int i = 0; i < arrContactXML.Count; i++)
                     {
@@ -681,8 +680,9 @@ namespace TORTEZA.OLMReader
                             {
                                 p_objContactItem.Attachments = new ArrayList();
                                 objAttachment = new Attachment();
-                                // The size comes from the attachment's own AsArray. A failure here
-                                // is swallowed, so the contact still loads without a photo.
+                                // The picture element holds the image as base64 text. A failure
+                                // here is swallowed, so the contact still loads without a photo.
+                                objAttachment.AsArray = Convert.FromBase64String(objContactNode.GetElementsByTagName("OPFContactAddPicture")[0].InnerText);
                                 objAttachment.FileSize = objAttachment.AsArray.Length;
                                 objAttachment.AttachmentContactPhoto = true;
                                 p_objContactItem.Attachments.Add(objAttachment);
@@ -782,8 +782,7 @@ namespace TORTEZA.OLMReader
                 strContentBuilder = readData(zipFile, m_objCalendarXML.StartOffset, m_objCalendarXML.EndOffset);
                 if (string.IsNullOrEmpty(strContentBuilder))
                     return;
-                // The same "]>" to "]/>" rewrite as for contacts is done before the text reaches
-                // the calendar parser.
+                // Every "]>" is rewritten as "]/>" before the text reaches the calendar parser.
                 strContentBuilder = strContentBuilder.Replace("]>", "]/>");
                 directoryPath = Path.GetDirectoryName(m_objCalendarXML.FileName);
                 if (directoryPath.Contains("\\"))

@@ -169,13 +169,10 @@ namespace TORTEZA.OLMReader
 					strTimings = p_objAppointmentItem.Start.ToShortTimeString() + " to " + p_objAppointmentItem.End.ToShortTimeString();
 					
 					recItem = p_objAppointmentItem.RecurrenceObject;
-				
-					// RecurrenceStartDate is read before the null check below, so a null
-					// RecurrenceObject throws here and is logged, leaving RecurrenceString unset.
-					sRecStartDate = recItem.RecurrenceStartDate;
 					
 					if (recItem != null)
 					{
+						sRecStartDate = recItem.RecurrenceStartDate;
 						
 						
 						// The branches compare the lowercase enum name, so only daily, weekly,

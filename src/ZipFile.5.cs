@@ -252,7 +252,7 @@ namespace TORTEZA.OLMReader
                     case "saturday":
                         p_objWeekDay = WeekDays.Saturday;
                         break;
-                    case "allday":
+                    case "alldays":
                         p_objWeekDay = WeekDays.Allday;
                         break;
                     case "weekdays":

@@ -673,14 +673,13 @@ namespace TORTEZA.OLMReader
 
                         if (RetrieveProperties("OPFTaskCopyStartDateTime", taskRoot) != "")
                         {
-                            // readHeaderDateValues already converts to local time, so this second
-                            // ToLocalTime shifts again unless the value's Kind is already local.
-                            p_objTaskItem.StartDate = oneTimeZone.ToLocalTime(Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyStartDateTime", taskRoot)));
+                            // readHeaderDateValues already converts to local time.
+                            p_objTaskItem.StartDate = Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyStartDateTime", taskRoot));
                         }
 
                         if (RetrieveProperties("OPFTaskCopyCompletedDateTime", taskRoot) != "")
                         {
-                            p_objTaskItem.DateCompleted = oneTimeZone.ToLocalTime(Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyCompletedDateTime", taskRoot)));
+                            p_objTaskItem.DateCompleted = Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyCompletedDateTime", taskRoot));
                             // Only a present completion date marks the task complete; otherwise
                             // Complete and Status keep their defaults.
                             p_objTaskItem.Complete = true;
@@ -689,19 +688,18 @@ namespace TORTEZA.OLMReader
 
                         if (RetrieveProperties("OPFTaskCopyDueDateTime", taskRoot) != "")
                         {
-                             p_objTaskItem.DueDate = oneTimeZone.ToLocalTime(Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyDueDateTime", taskRoot)));
+                             p_objTaskItem.DueDate = Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyDueDateTime", taskRoot));
                         }
 
                         #endregion
 
                         #region Priority
 
-                        // An empty or non-numeric priority throws here, outside the inner try, and
-                        // ends the processing of this task in the outer catch.
-                        int i = Convert.ToInt32(RetrieveProperties("OPFTaskGetPriority", taskRoot));
-
                         try
                         {
+                            // An empty or non-numeric priority throws here and leaves Importance
+                            // and Priority unchanged.
+                            int i = Convert.ToInt32(RetrieveProperties("OPFTaskGetPriority", taskRoot));
                             // Only 2, 3 and 4 are mapped; any other value leaves Importance and
                             // Priority unchanged.
                             switch (i)
@@ -728,7 +726,7 @@ namespace TORTEZA.OLMReader
 
                         if (RetrieveProperties("OPFTaskCopyReminderTime", taskRoot) != "")
                         {
-                            p_objTaskItem.ReminderTime = oneTimeZone.ToLocalTime(Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyReminderTime", taskRoot)));
+                            p_objTaskItem.ReminderTime = Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyReminderTime", taskRoot));
                         }
 
                         #endregion

@@ -430,7 +430,7 @@ namespace TORTEZA.OLMReader
                         if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
                         {
                             p_objCalendar = new AppointmentItem();
-                            CreateCalendarOnDemand(p_objZipEntry, p_objAppointmentId, ref p_objCalendar, p_objGetParams.EnumMode);
+                            CreateCalendarOnDemand(p_objZipEntry, p_objAppointmentId, ref p_objCalendar, p_objGetParams != null ? p_objGetParams.EnumMode : Mode.SPLIT);
                             // The filter runs only after the item is fully built, because it
                             // inspects the item's contents.
                             if (p_objGetParams != null && p_objGetParams.ObjectFilter != null && p_objGetParams.ObjectFilter.bIsCalFilter == true)

@@ -122,7 +122,7 @@ namespace TORTEZA.OLMReader
                                     {
                                         AppointmentID objAppId = AppointmentID.GetAppointmentIDObject(strAppointmentID);
                                         objAppointment = new AppointmentItem();
-                                        CreateCalendarOnDemand(objZipEntry, objAppId, ref objAppointment, p_objGetParams.EnumMode);
+                                        CreateCalendarOnDemand(objZipEntry, objAppId, ref objAppointment, p_objGetParams != null ? p_objGetParams.EnumMode : TORTEZA.MailExaminerCommon.Mode.SPLIT);
                                         objAppointment.Appointment_ID = objAppId;
                                         try
                                         {

@@ -367,6 +367,7 @@ namespace TORTEZA.OLMReader
             catch (Exception ex)
             {
                 m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ex);
+                return false;
             }
             finally
             {
@@ -501,14 +502,14 @@ namespace TORTEZA.OLMReader
                             bool bisPkMarkerFound = false;
                             bool bisZipName = false;
                             // The loop stops 6 bytes short of the buffer end because the marker
-                            // check reads up to index + 5. Adding 6 moves the position past the
-                            // bytes skipped here, and the 5-byte step back above then re-reads
-                            // them. It also stops at the chunk end, because the next worker
-                            // queues the entries from there.
+                            // check reads up to index + 5. Adding 5, with the 5-byte step back
+                            // above, starts the next read at the first offset not checked here.
+                            // It also stops at the chunk end, because the next worker queues the
+                            // entries from there.
                             if ((i + 6 >= bytMailData.Length) || m_bStopProcess
                                 || lCurrentChunk >= oThreadParams.m_lEndChunk)
                             {
-                                lCurrentChunk += 6;
+                                lCurrentChunk += 5;
                                 break;
                             }
                             bisPkMarkerFound = IsPKMarkerFound(
@@ -564,6 +565,8 @@ namespace TORTEZA.OLMReader
                             }
                         }
                     }
+                    else
+                        break;
                 }
 
 
@@ -598,7 +601,7 @@ namespace TORTEZA.OLMReader
 
                                 if ((i + 6 >= bytMailData.Length) || m_bStopProcess)
                                 {
-                                    lCurrentChunk += 6;
+                                    lCurrentChunk += 5;
                                     break;
                                 }
 
@@ -647,6 +650,8 @@ namespace TORTEZA.OLMReader
                                 }
                             }
                         }
+                        else
+                            break;
                     }
 
                     // If no closing header was queued, the last open entry is queued as running to

@@ -340,11 +340,9 @@ namespace TORTEZA.OLMReader
                         try
                         {
                             if (f_strSenderEmailAddress != "") f_strSenderEmailAddress += ";";
-                            // BCC is built from the name attribute rather than the address
-                            // attribute used for To and CC.
-                            if (objFromXmlEmailAddress.Attributes["OPFContactEmailAddressName"] != null)
+                            if (objFromXmlEmailAddress.Attributes["OPFContactEmailAddressAddress"] != null)
                             {
-                                f_strSenderEmailAddress += objFromXmlEmailAddress.Attributes["OPFContactEmailAddressName"].Value;
+                                f_strSenderEmailAddress += objFromXmlEmailAddress.Attributes["OPFContactEmailAddressAddress"].Value;
                             }
                         }
                         catch (Exception ex) { m_objLogFile.LogError(CLASS_NAME, strMethodName + "[Contact email address]", ex); }
@@ -612,7 +610,7 @@ namespace TORTEZA.OLMReader
                 m_objEmailAttachmentEntries = new System.Collections.Specialized.ListDictionary();
                 attachmentList = p_objXmlDoc.SelectNodes("//OPFMessageCopyAttachmentList//messageAttachment");
                 // The count is set before the loop and covers every element, including those
-                // skipped after a break.
+                // skipped for lacking a URL.
                 f_intAttachCount = attachmentList.Count;
                 if (attachmentList.Count > 0)
                 {
@@ -634,9 +632,9 @@ namespace TORTEZA.OLMReader
                             }
                             else
                             {
-                                // The first attachment element without a URL ends the whole scan,
-                                // so later elements are never recorded even if they have URLs.
-                                break;
+                                // An attachment element without a URL is skipped; later elements
+                                // are still recorded.
+                                continue;
                             }
                             if (entry.Attributes["OPFAttachmentName"] != null)
                                 fileName = entry.Attributes["OPFAttachmentName"].Value;

@@ -134,10 +134,11 @@ namespace TORTEZA.OLMReader
     /// Field order and the 260 and 80 character sizes must match the native SHFILEINFO layout, or
     /// SHGetFileInfo writes past the marshalled strings.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct SHFILEINFO
     {
         public IntPtr hIcon;
-        public IntPtr iIcon;
+        public int iIcon;
         public uint dwAttributes;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string szDisplayName;

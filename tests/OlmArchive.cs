@@ -91,6 +91,7 @@ namespace TORTEZA.OLMReader.Tests
             objXml.Append("<OPFMessageCopyFromAddresses><emailAddress OPFContactEmailAddressAddress=\"" + p_strFrom + "\" OPFContactEmailAddressName=\"Sender\"/></OPFMessageCopyFromAddresses>");
             objXml.Append("<OPFMessageCopyToAddresses><emailAddress OPFContactEmailAddressAddress=\"" + p_strTo + "\"/></OPFMessageCopyToAddresses>");
             objXml.Append("<OPFMessageCopyCCAddresses><emailAddress OPFContactEmailAddressAddress=\"cc@example.com\"/></OPFMessageCopyCCAddresses>");
+            objXml.Append("<OPFMessageCopyBCCAddresses><emailAddress OPFContactEmailAddressAddress=\"bcc@example.com\" OPFContactEmailAddressName=\"Blind\"/></OPFMessageCopyBCCAddresses>");
             objXml.Append("<OPFMessageCopySentTime>" + p_strSent + "</OPFMessageCopySentTime><OPFMessageCopyReceivedTime>" + p_strSent + "</OPFMessageCopyReceivedTime>");
             objXml.Append("<OPFMessageCopyMessageID>&lt;" + Guid.NewGuid() + "@example.com&gt;</OPFMessageCopyMessageID>");
             objXml.Append("<OPFMessageCopyBody>" + p_strBody + "</OPFMessageCopyBody>");

@@ -54,6 +54,43 @@ namespace TORTEZA.OLMReader.Tests
         }
 
         [Fact]
+        public void AHeaderStartingSixBytesBeforeTheEndOfAReadIsFound()
+        {
+            // The filler's header, name and data end where the mail's header starts: 6 bytes
+            // before the end of the first 1 MiB read.
+            const string FILLER = "Local/filler.bin";
+            string strArchive = new OlmArchive()
+                .Add(FILLER, new byte[1024 * 1024 - 6 - 30 - FILLER.Length])
+                .Add(OlmArchive.MESSAGES + "Inbox/message_1.xml", OlmArchive.Mail("At the edge", "a@example.com", "b@example.com", "2024-03-01T09:30:00", "Body"))
+                .Write();
+            Assert.Equal("At the edge", RecordingReader.Scanned(strArchive).m_objMails.Single().Subject);
+        }
+
+        [Fact]
+        public void ItemXmlIsReadAsWritten()
+        {
+            byte[] bytPhoto = { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+            string strArchive = new OlmArchive()
+                .Add(OlmArchive.MESSAGES + "Inbox/message_1.xml", OlmArchive.Mail("Data", "a@example.com", "b@example.com", "2024-03-01T09:30:00", "<![CDATA[if (a[i]> 0 && b < 1)]]>"))
+                .Add("Local/Address Book/Contacts.xml", "<contacts><contact><OPFContactCopyFirstName>Erin</OPFContactCopyFirstName><OPFContactCopyTitle>Lead [ops]></OPFContactCopyTitle>"
+                    + "<OPFContactCopyContactImage>1</OPFContactCopyContactImage><OPFContactAddPicture>" + Convert.ToBase64String(bytPhoto) + "</OPFContactAddPicture></contact></contacts>")
+                .Add("Local/Tasks/Tasks.xml", "<tasks><task><OPFTaskCopyName>No priority</OPFTaskCopyName><OPFTaskCopyDueDateTime>2024-03-08T17:00:00</OPFTaskCopyDueDateTime>"
+                    + "<OPFTaskCopyReminderTime>2024-03-08T16:00:00</OPFTaskCopyReminderTime></task></tasks>")
+                .Write();
+            RecordingReader objScan = RecordingReader.Scanned(strArchive);
+
+            Assert.Equal("if (a[i]> 0 && b < 1)", objScan.m_objMails.Single().Body);
+            ContactItem objContact = objScan.m_objContacts.Single();
+            Assert.Equal("Lead [ops]>", objContact.Title);
+            Assert.Equal(bytPhoto, ((Attachment)objContact.Attachments[0]).AsArray);
+            // Dates are UTC in the XML and converted to local time once (the tests run in New
+            // York time, see olm.runsettings).
+            TaskItem objTask = objScan.m_objTasks.Single();
+            Assert.Equal(TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(2024, 3, 8, 17, 0, 0)), objTask.DueDate);
+            Assert.Equal(TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(2024, 3, 8, 16, 0, 0)), objTask.ReminderTime);
+        }
+
+        [Fact]
         public void AMailsFolderChainComesFromItsEntryName()
         {
             string strArchive = new OlmArchive()
@@ -101,6 +138,8 @@ namespace TORTEZA.OLMReader.Tests
             "Occurs every March 15 effective {start} from ")]
         [InlineData("RelativeYearly", NO_END + "<OPFRecurrencePatternMonth>3</OPFRecurrencePatternMonth><OPFRecurrencePatternWeek>5</OPFRecurrencePatternWeek><friday>1</friday>",
             "Occurs the Last Friday of March effective {start} from ")]
+        [InlineData("RelativeYearly", NO_END + "<OPFRecurrencePatternMonth>3</OPFRecurrencePatternMonth><OPFRecurrencePatternWeek>1</OPFRecurrencePatternWeek><allDays>1</allDays>",
+            "Occurs the First Allday of March effective {start} from ")]
         public void ARecurringAppointmentGetsTheDescriptionOfItsPattern(string p_strPattern, string p_strElements, string p_strExpected)
         {
             string strArchive = new OlmArchive()

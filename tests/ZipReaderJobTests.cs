@@ -28,6 +28,7 @@ namespace TORTEZA.OLMReader.Tests
             Assert.Equal("alice@example.com", objEml.From.Mailboxes.Single().Address);
             Assert.Equal("bob@example.com", objEml.To.Mailboxes.Single().Address);
             Assert.Equal("cc@example.com", objEml.Cc.Mailboxes.Single().Address);
+            Assert.Equal("bcc@example.com", objScan.m_objMails[0].BCC);
             Assert.Equal("Report attached", objEml.TextBody);
             Assert.Equal("<p>Report attached</p>", objEml.HtmlBody);
             MimePart objPart = objEml.Attachments.OfType<MimePart>().Single(p_objPart => p_objPart.FileName == "report.txt");
@@ -154,7 +155,7 @@ namespace TORTEZA.OLMReader.Tests
             string strRecurrence = objScan.m_objAppointments[0].RecurrenceString;
             objScan.Clear();
 
-            AppointmentItem objStandUp = objScan.m_objReader.GetCalendar(new GetParams(), arrIDs[0]);
+            AppointmentItem objStandUp = objScan.m_objReader.GetCalendar(null, arrIDs[0]);
             Assert.Equal("Stand-up", objStandUp.Subject);
             Assert.Equal("Room 1", objStandUp.Location);
             Assert.Equal(strRecurrence, objStandUp.RecurrenceString);
@@ -202,6 +203,7 @@ namespace TORTEZA.OLMReader.Tests
             objZipFile.m_sPathToSave = OlmArchive.NewFolder();
             objZipFile.eNote += p_obj => objNotes.Add((NoteItem)p_obj);
             Assert.True(objZipFile.scan(OlmArchive.ScanParamsFor(MailItemType.Note)));
+            Assert.False(new ZipFile(Path.Combine(OlmArchive.NewFolder(), "missing.olm")).scan(OlmArchive.ScanAll()));
             NoteID[] arrIDs = objNotes.Select(p_objNote => p_objNote.Note_ID).ToArray();
             objNotes.Clear();
 
