@@ -639,8 +639,6 @@ namespace TORTEZA.OLMReader
             XmlElement taskRoot;
             XmlNodeList cateNode;
             
-            TimeZone oneTimeZone = TimeZone.CurrentTimeZone;
-            
             try
             {
                 if (m_bStopProcess)
