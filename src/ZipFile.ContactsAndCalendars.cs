@@ -30,7 +30,7 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateContacts(FileStream p_objZipFileStream)
         {
-            string r_strCLASS_NAME = "CreateContacts";
+            string METHOD_NAME = "CreateContacts";
             int nItemCount = 0;
             Hashtable objIDs = null;
             string directoryPath;
@@ -105,7 +105,7 @@ namespace TORTEZA.OLMReader
                 }
                 catch (Exception exception)
                 {
-                    m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Exception in loading the contact XML :]", exception);
+                    m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Exception in loading the contact XML :]", exception);
                     // Only text that fails to parse has every "]>" rewritten as "]/>" before it is
                     // split. The on-demand reload does the same, so both read the same pieces.
                     strContactContentBuilder = strContactContentBuilder.Replace("]>", "]/>");
@@ -125,7 +125,7 @@ namespace TORTEZA.OLMReader
                             {
                                 newContactXML.LoadXml(arrContactXML[i].ToString());
                             }
-                            catch (Exception objNew) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[load xml]", objNew); continue; }
+                            catch (Exception objNew) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[load xml]", objNew); continue; }
                             objNodeListContact = newContactXML.GetElementsByTagName("contact");
                             foreach (XmlNode objNode in objNodeListContact)
                             {
@@ -166,12 +166,12 @@ namespace TORTEZA.OLMReader
                                     if (contactFoundHandler != null)
                                         contactFoundHandler(objContact);
                                 }
-                                catch (Exception ex) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Inside 2nd For loop]", ex); }
+                                catch (Exception ex) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Inside 2nd For loop]", ex); }
 
                             }
 
                         }
-                        catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[inside 2nd for loop]", exc); }
+                        catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[inside 2nd for loop]", exc); }
                     }
                     // The split path returns here without adding the entry to m_objFolderWiseList,
                     // so contacts read this way are not registered for on-demand reload.
@@ -206,7 +206,7 @@ namespace TORTEZA.OLMReader
                         if (contactFoundHandler != null)
                              contactFoundHandler(objContact);
                     }
-                    catch (Exception E) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[For loop normal mode]", E); }
+                    catch (Exception E) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[For loop normal mode]", E); }
                 }
                 try
                 {
@@ -232,9 +232,9 @@ namespace TORTEZA.OLMReader
                     objZipFileObjEntry = null;
                     strKey = null;
                 }
-                catch (Exception x) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Adding contact]", x); }
+                catch (Exception x) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Adding contact]", x); }
             }
-            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Main method]", ee); }
+            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main method]", ee); }
             finally
             {
                 objIDs = null;
@@ -267,7 +267,7 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateContactOnDemand(ZipFileObjectEntry p_objZipEntry, ContactID p_objContactId,ref ContactItem p_objContact)
         {
-            string r_strCLASS_NAME = "CreateContactOnDemand";
+            string METHOD_NAME = "CreateContactOnDemand";
             FileStream zipFile = null;
             BinaryReader reader = null;
             XmlDocument contactXMLDOC = null;
@@ -323,7 +323,7 @@ namespace TORTEZA.OLMReader
                 }
                 catch (Exception exception)
                 {
-                    m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "Exception in loading the contact XML::::::::::::", exception);
+                    m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "Exception in loading the contact XML::::::::::::", exception);
                     strContentBuilder = strContentBuilder.Replace("]>", "]/>");
                     SplittingXMLContent(strContentBuilder, ref arrContactXML);
                     for (int i = 0; i < arrContactXML.Count; i++)
@@ -339,7 +339,7 @@ namespace TORTEZA.OLMReader
                             {
                                 newContactXML.LoadXml(arrContactXML[i].ToString());
                             }
-                            catch (Exception objNew) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME, objNew); continue; }
+                            catch (Exception objNew) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, objNew); continue; }
                             objNodeListContact = newContactXML.GetElementsByTagName("contact");
                             // This lookup uses the ID object as the key. Positions are stored
                             // under the string from GetUniqueID, which is what the next lines use.
@@ -362,7 +362,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception exc) { }
                         }
-                        catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[For Exceptional Cases in Reading contact]", ee); }
+                        catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[For Exceptional Cases in Reading contact]", ee); }
                     }
                     return ;
                 }
@@ -383,9 +383,9 @@ namespace TORTEZA.OLMReader
                     ProcessingSingleNode(objNode, ref p_objContact);
                     objNode = null;
                 }
-                catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME, exc); }
+                catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, exc); }
             }
-            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME + "[Main Method]", ee); }
+            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main Method]", ee); }
             finally
             {
                 if (zipFile != null)
@@ -398,7 +398,7 @@ namespace TORTEZA.OLMReader
                 strContentBuilder = null;
                 arrContactXML = null;
                 newContactXML = null;
-                r_strCLASS_NAME = null;
+                METHOD_NAME = null;
                 returndata = null;
                 strFolderPath = null;
                 objNodeListContact = null;
@@ -414,7 +414,7 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessingSingleNode(XmlNode p_objContactNode, ref ContactItem p_objContactItem)
         {
-            string r_strCLASS_NAME = "ProcessingSingleNode";
+            string METHOD_NAME = "ProcessingSingleNode";
             XmlElement objContactNode = null;
             XmlNode objContactCopyCategoryList = null;
             XmlNode objContactIM = null;
@@ -745,7 +745,7 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception exc)
             {
-                m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME, exc);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, exc);
             }
             finally
             {
@@ -754,7 +754,7 @@ namespace TORTEZA.OLMReader
                 objContactIM = null;
                 strCategories = null;
                 strIMAddress = null;
-                r_strCLASS_NAME = null;
+                METHOD_NAME = null;
                 objAttachment = null;
             }
         }
@@ -767,7 +767,7 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CreateCalendars(FileStream zipFile)
         {
-            string r_strCLASS_NAME = "CreateCalendars";
+            string METHOD_NAME = "CreateCalendars";
             FolderID objAppointmentFolderId = null;
             BinaryReader reader = null;
             Hashtable objIDs = null;
@@ -824,14 +824,14 @@ namespace TORTEZA.OLMReader
                 }
                 strKey = null;
             }
-            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, r_strCLASS_NAME,"Zipreader class -> CreateCalendars() : " + ee.Message); }
+            catch (Exception ee) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME,"Zipreader class -> CreateCalendars() : " + ee.Message); }
             finally
             { 
                 objAppointmentFolderId = null;
                 reader = null;
                 objIDs = null;
                 objZipFileObjEntry = null;
-                r_strCLASS_NAME = null;
+                METHOD_NAME = null;
                 strContentBuilder = null;
                 directoryPath = null;
                 objParent_Folder_Id = null;
@@ -845,7 +845,7 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateCalendarOnDemand(ZipFileObjectEntry p_objZipEntry, AppointmentID p_objAppointmentId, ref AppointmentItem p_objAppointment, Mode p_objmode)
         {
-            string r_strCLASS_NAME = "CreateCalendarOnDemand";
+            string METHOD_NAME = "CreateCalendarOnDemand";
             FileStream zipFile = null;
             string strContentBuilder = null;
             try
@@ -876,13 +876,13 @@ namespace TORTEZA.OLMReader
                 p_objAppointment.Appointment_ID = p_objAppointmentId;
                 ReadCalendarPropertiesOnDemand(strContentBuilder, p_objAppointmentId, ref p_objAppointment, p_objmode, directoryPath, p_objZipEntry);
             }
-            catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME,r_strCLASS_NAME,"Zipreader class -> CreateCalendars() : " + exc.Message); }
+            catch (Exception exc) { m_objLogFile.LogError(CLASS_NAME,METHOD_NAME,"Zipreader class -> CreateCalendars() : " + exc.Message); }
             finally
             {
                 if (zipFile != null)
                     zipFile.Close();
                 zipFile = null;
-                r_strCLASS_NAME = null;
+                METHOD_NAME = null;
                 strContentBuilder = null;
             } 
         }

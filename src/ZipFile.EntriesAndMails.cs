@@ -112,7 +112,7 @@ namespace TORTEZA.OLMReader
        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
        private string init_ZipLocalHeader(int startOffset)
        {
-           string CLASS_NAME = "initZipLocalHeader";
+           string METHOD_NAME = "initZipLocalHeader";
            byte[] tempArray = null;
            byte[] fileNameArray = null;
            Int32 filenameLength;
@@ -154,7 +154,7 @@ namespace TORTEZA.OLMReader
                    }
                    catch (Exception ee)
                    {
-                       m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, ee);
+                       m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ee);
                    }
                    finally
                    {
@@ -163,7 +163,7 @@ namespace TORTEZA.OLMReader
                }
                catch (Exception ee)
                {
-                   m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, ee);
+                   m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ee);
                }
                finally
                {
@@ -172,13 +172,13 @@ namespace TORTEZA.OLMReader
                    tempInputStream = null;
                    brTempReader = null;
                    tempArray = null;
-                   CLASS_NAME = null;
+                   METHOD_NAME = null;
                    fileNameArray = null;
                }
            }
            catch (Exception ee)
            {
-               m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, ee);
+               m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ee);
            }
            // This returns null whenever opening, seeking or reading fails, because every failure
            // is caught and logged above.
@@ -193,7 +193,7 @@ namespace TORTEZA.OLMReader
        {
            // This is the consumer side of the offset queue. It runs until m_breadQueue goes false,
            // then drains whatever is still queued, unless m_bStopProcess is set.
-           string CLASS_NAME = "DeQueueFileEntry";
+           string METHOD_NAME = "DeQueueFileEntry";
            FileStream l_objZipFileStream = null;
            ZipEntryOffset l_objOffsetEntry = null;
            try
@@ -252,9 +252,9 @@ namespace TORTEZA.OLMReader
                    }
                    catch (Exception ee)
                    {
-                       m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[1st while loop] :: ", ee);
+                       m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[1st while loop] :: ", ee);
                        if (l_objOffsetEntry.FileName != null)
-                           m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, "File Name::" + l_objOffsetEntry.FileName);
+                           m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, "File Name::" + l_objOffsetEntry.FileName);
 
                    }
 
@@ -294,9 +294,9 @@ namespace TORTEZA.OLMReader
                        }
                        catch (Exception ee)
                        {
-                           m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[2nd while loop]", ee);
+                           m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[2nd while loop]", ee);
                            if (l_objOffsetEntry.FileName != null)
-                               m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, "File Name::" + l_objOffsetEntry.FileName);
+                               m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, "File Name::" + l_objOffsetEntry.FileName);
                        }
                    }
 
@@ -307,7 +307,7 @@ namespace TORTEZA.OLMReader
            }
            catch (Exception ee)
            {
-               m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Main Method]", ee);
+               m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main Method]", ee);
            }
            finally
            {
@@ -321,7 +321,7 @@ namespace TORTEZA.OLMReader
                    l_objZipFileStream.Close();
                l_objZipFileStream = null;
                l_objOffsetEntry = null;
-               CLASS_NAME = null;
+               METHOD_NAME = null;
                // m_objDqueueEvent signals that this consumer has finished. It is set in finally,
                // so waiters are released on error too.
                m_objDqueueEvent.Set();
@@ -337,7 +337,7 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SetLocalHeader(ref ZipEntryOffset p_objOffsetEntry)
         {
-            string CLASS_NAME = "SetLocalHeader";
+            string METHOD_NAME = "SetLocalHeader";
             ZipLocalHeader l_objZipLocalHeader = null;
             try
             {
@@ -347,7 +347,7 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception ee)
             {
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ SetLocalHeader]", ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ SetLocalHeader]", ee);
             }
             finally
             {
@@ -365,7 +365,7 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Read_FileEntry(FileStream p_objZipFileStream, ZipEntryOffset p_objOffsetEntry)
         {
-            string CLASS_NAME = "Read_FileEntry";
+            string METHOD_NAME = "Read_FileEntry";
             string l_strFileName = null;
             try
             {
@@ -395,7 +395,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In __message_attachment__]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In __message_attachment__]", ee);
                             }
                         }
 
@@ -413,7 +413,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In com.microsoft.__Attachments]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In com.microsoft.__Attachments]", ee);
                             }
                         }
 
@@ -433,7 +433,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In Calendar.xml]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In Calendar.xml]", ee);
                             }
                         }
                         else if (p_objOffsetEntry.FileName.Contains("Tasks.xml"))
@@ -450,7 +450,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In Tasks.xml]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In Tasks.xml]", ee);
                             }
                         }
                         else if (p_objOffsetEntry.FileName.Contains("Contacts.xml"))
@@ -466,7 +466,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In Contacts.xml]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In Contacts.xml]", ee);
                             }
                         }
                         else if (p_objOffsetEntry.FileName.Contains("Notes.xml"))
@@ -483,7 +483,7 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[ In Notes.xml]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[ In Notes.xml]", ee);
                             }
                         }
                     }
@@ -492,7 +492,7 @@ namespace TORTEZA.OLMReader
                         // Failures on attachment entries are not logged here.
                         if (!p_objOffsetEntry.FileName.Contains("com.microsoft.__Attachments"))
                         {
-                            m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Searching for object type]", ee + p_objOffsetEntry.FileName);
+                            m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Searching for object type]", ee + p_objOffsetEntry.FileName);
                         }
                     }
                 }
@@ -502,9 +502,9 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception ee)
             {
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Main Method]", ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main Method]", ee);
             }
-            CLASS_NAME = null;
+            METHOD_NAME = null;
             l_strFileName = null;
         }
         #endregion
@@ -514,7 +514,7 @@ namespace TORTEZA.OLMReader
         private bool GetXmlData(FileStream p_objZipFileStream, ZipEntryOffset p_oOffsetEntry,
             ref XmlDocument p_oXmlDoc, ref string p_sFolderPath)
         {
-            string CLASS_NAME = "GetXmlData";
+            string METHOD_NAME = "GetXmlData";
             string sXmlData = string.Empty;
             BinaryReader br = null;
             byte[] b = null;
@@ -541,7 +541,7 @@ namespace TORTEZA.OLMReader
                         if (p_oOffsetEntry.int_uncompressed > (long)b.Length * 1032)
                         {
                             m_intErrorCount++;
-                            m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Uncompressed size]", "File Name::" + p_oOffsetEntry.FileName);
+                            m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Uncompressed size]", "File Name::" + p_oOffsetEntry.FileName);
                             return false;
                         }
 
@@ -592,7 +592,7 @@ namespace TORTEZA.OLMReader
                             m_intErrorCount++;
                             // Only the second parse failure is logged, and the error count is
                             // raised once per entry.
-                            m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Load XML]", e);
+                            m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Load XML]", e);
                             bRet = false;
                             return bRet;
                         }
@@ -620,7 +620,7 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception ee)
             {
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Load XML]", ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Load XML]", ee);
                 bRet = false;
             }
             finally
@@ -641,7 +641,7 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ReadMail(FileStream p_objZipFileStream, ZipEntryOffset p_oOffsetEntry)
         {
-            string CLASS_NAME = "ReadMail";
+            string METHOD_NAME = "ReadMail";
             XmlDocument l_oXmlDoc = new XmlDocument();
             MailID l_objMailID = null;
             ZipFileObjectEntry l_oZipFileObjectEntry = null;
@@ -741,7 +741,7 @@ namespace TORTEZA.OLMReader
             catch (Exception ee)
             {
                 m_intErrorCount++;
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Main method]", ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main method]", ee);
             }
             finally
             {
@@ -757,7 +757,7 @@ namespace TORTEZA.OLMReader
                 l_oZipFileObjectEntry = null;
                 p_objZipFileStream = null;
                 l_objParentPathID = null;
-                CLASS_NAME = null;
+                METHOD_NAME = null;
                 l_sFolderPath = null;
                 // These fields are cleared after mailFoundHandler has run, so a handler that keeps
                 // the Mail object must copy the body and attachments during the call.
@@ -784,7 +784,7 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private Mail ReadMail2(ZipFileObjectEntry p_objZipFileObject, GetParams p_oGetParams)
         {
-            string CLASS_NAME = "ReadMail2";
+            string METHOD_NAME = "ReadMail2";
             string l_sFolderPath = string.Empty;
             XmlDocument l_oXmlDoc = new XmlDocument();
             FileStream l_objZipFileStream = null;
@@ -936,7 +936,7 @@ namespace TORTEZA.OLMReader
                                 }
                                 catch (Exception ee)
                                 {
-                                    m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Adding attachment ]" + saveEMLPath, ee);
+                                    m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Adding attachment ]" + saveEMLPath, ee);
                                 }
                                 saveEMLPath = null;
                                 break;
@@ -946,7 +946,7 @@ namespace TORTEZA.OLMReader
                     }
                     catch (Exception ee2)
                     {
-                        m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[For Loop]", ee2);
+                        m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[For Loop]", ee2);
                     }
                     finally
                     {
@@ -983,7 +983,7 @@ namespace TORTEZA.OLMReader
             catch (Exception ee)
             {
                 m_intErrorCount++;
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ee);
 
             }
             finally
@@ -1002,7 +1002,7 @@ namespace TORTEZA.OLMReader
                 l_objAttachmentStream = null;
                 l_oAttachmentEntry = null;
                 l_oAttachment = null;
-                CLASS_NAME = null;
+                METHOD_NAME = null;
             }
             // This returns null when the read fails, the filter rejects the mail, or the run is
             // stopped. In other cases it returns the mail, even if some attachments failed.
@@ -1017,7 +1017,7 @@ namespace TORTEZA.OLMReader
         {
             // This looks up a folder by path and creates it if missing. It recurses on the parent
             // path first, so ancestors are always registered before their children.
-            string CLASS_NAME = "FolderFound";
+            string METHOD_NAME = "FolderFound";
             FolderID l_objFolderID = null;
             bool isPreExisted = false;
             Folder l_objFolder = null;
@@ -1058,13 +1058,13 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception ee)
                             {
-                                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Inside While loop]", ee);
+                                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Inside While loop]", ee);
                             }
                         }
                     }
                     catch (Exception ee)
                     {
-                        m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Outside while loop]", ee);
+                        m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Outside while loop]", ee);
                     }
 
                     #endregion
@@ -1107,7 +1107,7 @@ namespace TORTEZA.OLMReader
                         }
                         catch (Exception ee)
                         {
-                            m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Folder name and path]", ee);
+                            m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Folder name and path]", ee);
                         }
 
                         // Both branches give the folder the archive's file name without extension
@@ -1165,7 +1165,7 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception ee)
             {
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME + "[Main Method]", ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME + "[Main Method]", ee);
             }
             return l_objFolderID;
         }
@@ -1174,7 +1174,7 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string readData(FileStream p_objZipFileStream, long p_LStartOffset, long p_LEndOffset)
         {
-            string CLASS_NAME = "readData";
+            string METHOD_NAME = "readData";
             string l_strBuffer = null;
             BinaryReader br = null;
             byte[] b = null;
@@ -1194,7 +1194,7 @@ namespace TORTEZA.OLMReader
             }
             catch (Exception ee)
             {
-                m_objLogFile.LogError(this.CLASS_NAME, CLASS_NAME, ee);
+                m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, ee);
             }
             return l_strBuffer;
         }
