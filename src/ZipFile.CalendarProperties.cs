@@ -493,10 +493,10 @@ namespace TORTEZA.OLMReader
 				return;
 			string strMethodName = "addCalendartoPSTExec";
 			
-			string m_strCalendar 	= null;
-			string m_strDateTemp 	= DateTime.MinValue.ToString();
+			string strTimeZone 	= null;
+			string strStartTime 	= DateTime.MinValue.ToString();
 			
-			string f_StrDateTemp = null;
+			string strEndTime = null;
 			
 			
 			try
@@ -521,7 +521,7 @@ namespace TORTEZA.OLMReader
 					j = m_strZone.IndexOf(")");
 					
 					if (i != -1 && j != -1)
-						m_strCalendar = m_strZone.Substring(j + 1);
+						strTimeZone = m_strZone.Substring(j + 1);
 					
 					
 				}
@@ -530,14 +530,14 @@ namespace TORTEZA.OLMReader
 					m_objLogFile.LogError(CLASS_NAME, strMethodName + "[While getting TimeZone string]", ex);
 				}
 				
-				m_objLogFile.LogError(CLASS_NAME," === Timezhone is ---- " + m_strCalendar, "");
+				m_objLogFile.LogError(CLASS_NAME," === Timezhone is ---- " + strTimeZone, "");
 				
-				p_objAppointmentItem.TimeZone = m_strCalendar;
+				p_objAppointmentItem.TimeZone = strTimeZone;
 				
 				
-				p_objAppointmentItem.EndTimeZone = m_strCalendar;
+				p_objAppointmentItem.EndTimeZone = strTimeZone;
 				
-				p_objAppointmentItem.StartTimeZone = m_strCalendar;
+				p_objAppointmentItem.StartTimeZone = strTimeZone;
 				
 				
 				if (m_strZone.Contains("(UTC)")==true)
@@ -570,19 +570,19 @@ namespace TORTEZA.OLMReader
 				m_objLogFile.LogError(CLASS_NAME, strMethodName + "addCalendartoPSTExec(TimeZoneString) ::" + m_strZone, ex);
 			}
 
-			// m_strDateTemp always starts as DateTime.MinValue text, so this branch always runs.
-			if (m_strDateTemp != null && m_strDateTemp == DateTime.MinValue.ToString())
+			// strStartTime always starts as DateTime.MinValue text, so this branch always runs.
+			if (strStartTime != null && strStartTime == DateTime.MinValue.ToString())
 			{
-				m_strDateTemp = readHeaderDateValues("OPFCalendarEventCopyStartTime", oCalendarElement, m_strTimeToReturn);
+				strStartTime = readHeaderDateValues("OPFCalendarEventCopyStartTime", oCalendarElement, m_strTimeToReturn);
 			}
-			m_objLogFile.LogError(CLASS_NAME," === IN  f_StrDateTimeTemp 1 is :- "+m_strDateTemp, "");
+			m_objLogFile.LogError(CLASS_NAME," === IN  f_StrDateTimeTemp 1 is :- "+strStartTime, "");
 			// Convert.ToDateTime throws on text it cannot parse, which skips every remaining
 			// property of this appointment and goes to the outer catch.
-			p_objAppointmentItem.Start	= Convert.ToDateTime(m_strDateTemp);
+			p_objAppointmentItem.Start	= Convert.ToDateTime(strStartTime);
 			
-			f_StrDateTemp = readHeaderDateValues("OPFCalendarEventCopyEndTime", oCalendarElement, m_strTimeToReturn);
-			m_objLogFile.LogError(CLASS_NAME," === IN  EndTime 1 is :- "+f_StrDateTemp, "");
-			p_objAppointmentItem.End = Convert.ToDateTime(f_StrDateTemp);
+			strEndTime = readHeaderDateValues("OPFCalendarEventCopyEndTime", oCalendarElement, m_strTimeToReturn);
+			m_objLogFile.LogError(CLASS_NAME," === IN  EndTime 1 is :- "+strEndTime, "");
+			p_objAppointmentItem.End = Convert.ToDateTime(strEndTime);
 			
 			
 			p_objAppointmentItem.Subject				= RetrieveProperties("OPFCalendarEventCopySummary", oCalendarElement);
@@ -602,11 +602,11 @@ namespace TORTEZA.OLMReader
 			// A non-numeric value throws here and ends the property reading for this appointment.
 			p_objAppointmentItem.Sensitivity = Convert.ToInt32(RetrieveProperties("OPFCalendarEventGetIsPrivate", oCalendarElement));
 			
-			string m_sVal = RetrieveProperties("OPFCalendarEventGetHasReminder", oCalendarElement);
+			string strHasReminder = RetrieveProperties("OPFCalendarEventGetHasReminder", oCalendarElement);
 			
-			if (m_sVal == "1")
+			if (strHasReminder == "1")
 			{
-				m_sVal = null;
+				strHasReminder = null;
 				
 				p_objAppointmentItem.ReminderSet = true;
 				
@@ -621,9 +621,9 @@ namespace TORTEZA.OLMReader
 					strRem1 = null;
 				}
 			}
-			else if (m_sVal == "0")
+			else if (strHasReminder == "0")
 			{
-				m_sVal = null;
+				strHasReminder = null;
 				
 				p_objAppointmentItem.ReminderSet = false;
 			}

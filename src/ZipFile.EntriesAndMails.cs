@@ -651,7 +651,7 @@ namespace TORTEZA.OLMReader
             FolderID l_objParentPathID = null, l_objFolderID = null;
             string l_strUniqueID = null;
 
-            ArrayList l_bools_attachments = null;
+            ArrayList l_objAttachmentPaths = null;
             MailMessage l_oMailMessage = null;
             MailManipulator l_objMailManipulator = null;
             try
@@ -668,7 +668,7 @@ namespace TORTEZA.OLMReader
                 l_oMail.m_objIPMClassType = IPMClassType.IPM_NOTE_MAIL;
                 l_oMailMessage = new MailBee.Mime.MailMessage();
 
-                l_bools_attachments = new ArrayList();
+                l_objAttachmentPaths = new ArrayList();
 
                 // FindFolder splits on '/', so backslashes are normalized first.
                 if (l_sFolderPath.Contains("\\"))
@@ -692,7 +692,7 @@ namespace TORTEZA.OLMReader
                 l_oMail.m_strFolderPath = "\\\\" + m_objMailbox.m_strMailboxName +
                                           "\\" + folderPath + "\\";
 
-                l_oMailMessage = createMailItem(l_oXmlDoc, folderPath, p_objZipFileStream, ref l_oMail, ref l_bools_attachments
+                l_oMailMessage = createMailItem(l_oXmlDoc, folderPath, p_objZipFileStream, ref l_oMail, ref l_objAttachmentPaths
                     ,
                                                 l_objMailID,
 
@@ -702,7 +702,7 @@ namespace TORTEZA.OLMReader
                     if (l_oMail != null)
                         l_oMail.MD5 = l_objMailManipulator.GetMD5Value(l_oMail);
 
-                l_bools_attachments = null;
+                l_objAttachmentPaths = null;
 
                 string l_strFileName = null;
 
@@ -788,7 +788,7 @@ namespace TORTEZA.OLMReader
             string l_sFolderPath = string.Empty;
             XmlDocument l_oXmlDoc = new XmlDocument();
             FileStream l_objZipFileStream = null;
-            ArrayList l_oBoolsFileNameList = null;
+            ArrayList l_oAttachmentPathList = null;
             FileStream l_objAttachmentStream = null;
             AttachmentEntry l_oAttachmentEntry = null;
             TORTEZA.SysMessagingItems.Attachment l_oAttachment = null;
@@ -814,7 +814,7 @@ namespace TORTEZA.OLMReader
                 l_oMail.Attachments = new ArrayList();
                 l_oMailMessage = new MailBee.Mime.MailMessage();
 
-                l_oBoolsFileNameList = new ArrayList();
+                l_oAttachmentPathList = new ArrayList();
 
                 // The default mode is SPLIT when no parameters are given.
                 Mode l_eMode = Mode.SPLIT;
@@ -824,7 +824,7 @@ namespace TORTEZA.OLMReader
                 l_oMail.m_strFolderPath = "\\\\" + m_objMailbox.m_strMailboxName + "\\" + l_strFolderPath + "\\";
 
 
-                l_oMailMessage = createMailItem(l_oXmlDoc, folderPath, l_objZipFileStream, ref l_oMail, ref l_oBoolsFileNameList,
+                l_oMailMessage = createMailItem(l_oXmlDoc, folderPath, l_objZipFileStream, ref l_oMail, ref l_oAttachmentPathList,
                     (MailID)p_objZipFileObject.m_objId,
 
                     l_eMode);
@@ -851,7 +851,7 @@ namespace TORTEZA.OLMReader
 
                 // Each name collected while building the mail is matched against the full entry
                 // name of each recorded attachment. Only the first match is used.
-                foreach (string strAttachName in l_oBoolsFileNameList)
+                foreach (string strAttachName in l_oAttachmentPathList)
                 {
                     try
                     {
@@ -956,7 +956,7 @@ namespace TORTEZA.OLMReader
                         l_oAttachmentEntry = null;
                         // Clearing this variable does not stop the foreach, which keeps its own
                         // enumerator.
-                        l_oBoolsFileNameList = null;
+                        l_oAttachmentPathList = null;
 
                     }
                 }
@@ -998,7 +998,7 @@ namespace TORTEZA.OLMReader
                 l_sFolderPath = null;
                 l_oXmlDoc = null;
                 c = null;
-                l_oBoolsFileNameList = null;
+                l_oAttachmentPathList = null;
                 l_objAttachmentStream = null;
                 l_oAttachmentEntry = null;
                 l_oAttachment = null;

@@ -34,7 +34,7 @@ namespace TORTEZA.OLMReader
         {
             string METHOD_NAME = "GetFolderItems";
             Mail objMail = null;
-            uint uiEmailCount = 0;
+            uint uiItemCount = 0;
             AppointmentItem objAppointment = null;
             ContactItem objContact = null;
             TaskItem objTask = null;
@@ -67,7 +67,7 @@ namespace TORTEZA.OLMReader
                                 {
                                     if (mailFoundHandler != null)
                                         mailFoundHandler(objMail);
-                                    uiEmailCount++;
+                                    uiItemCount++;
                                 }
                             }
                         }
@@ -92,7 +92,7 @@ namespace TORTEZA.OLMReader
                                         objContact = new ContactItem();
                                         CreateContactOnDemand(objZipEntry, objContactID, ref objContact);
                                         objContact.Contact_ID = objContactID;
-                                        uiEmailCount++;
+                                        uiItemCount++;
                                         if (contactFoundHandler != null)
                                             contactFoundHandler(objContact);
                                     }
@@ -134,14 +134,14 @@ namespace TORTEZA.OLMReader
                                                 objApplyFilter = null;
                                                 if (filterResult)
                                                 {
-                                                    uiEmailCount++;
+                                                    uiItemCount++;
                                                     if (calendarFoundHandler != null)
                                                         calendarFoundHandler(objAppointment);
                                                 }
                                             }
                                             else
                                             {
-                                                uiEmailCount++;
+                                                uiItemCount++;
                                                 if (calendarFoundHandler != null)
                                                     calendarFoundHandler(objAppointment);
                                             }
@@ -191,14 +191,14 @@ namespace TORTEZA.OLMReader
                                                 {
                                                     if (taskFoundHandler != null)
                                                         taskFoundHandler(objTask);
-                                                    uiEmailCount++;
+                                                    uiItemCount++;
                                                 }
                                             }
                                             else
                                             {
                                                 if (taskFoundHandler != null)
                                                     taskFoundHandler(objTask);
-                                                uiEmailCount++;
+                                                uiItemCount++;
                                             }
                                         }
                                         catch (System.Exception exp)
@@ -238,7 +238,7 @@ namespace TORTEZA.OLMReader
                                         if (noteFoundHandler != null && objNote != null)
                                         {
                                             noteFoundHandler(objNote);
-                                            uiEmailCount++;
+                                            uiItemCount++;
                                         }
                                     }
                                     catch (System.Exception exp)
@@ -265,7 +265,7 @@ namespace TORTEZA.OLMReader
                 objZipEntry = null;
                 METHOD_NAME = null;
             }
-            return uiEmailCount;
+            return uiItemCount;
         }
 
         /// <summary>
@@ -276,19 +276,19 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetFolderItems(FolderID p_objFolderIds)
         {
-            uint uiEmailCount = 0;
-            uiEmailCount = ProcessFolderItem(new TORTEZA.MailExaminerCommon.GetParams(), p_objFolderIds);
-            return uiEmailCount;
+            uint uiItemCount = 0;
+            uiItemCount = ProcessFolderItem(new TORTEZA.MailExaminerCommon.GetParams(), p_objFolderIds);
+            return uiItemCount;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetFolderItems(TORTEZA.MailExaminerCommon.GetParams p_objGetParams,FolderID p_objFolderIds)
         {
             string METHOD_NAME = "GetFolderItems";
-            uint uiEmailCount = 0;
+            uint uiItemCount = 0;
             try
             {
-                uiEmailCount = ProcessFolderItem(p_objGetParams, p_objFolderIds);
+                uiItemCount = ProcessFolderItem(p_objGetParams, p_objFolderIds);
             }
             catch (System.Exception exp)
             {
@@ -298,7 +298,7 @@ namespace TORTEZA.OLMReader
             {
                 METHOD_NAME = null;
             }
-            return uiEmailCount;
+            return uiItemCount;
         }
 
 

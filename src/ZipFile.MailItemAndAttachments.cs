@@ -120,7 +120,6 @@ namespace TORTEZA.OLMReader
             // MailMessage.
             XmlNode objXmlNode = p_objXmlDoc.GetElementsByTagName("email")[0];
             XmlElement objXmlElement = (XmlElement)objXmlNode;
-            string m_strEmailPath = null;
             Attachment oAttachment = null;
             AttachmentID objAttachId = null;
 
@@ -527,7 +526,6 @@ namespace TORTEZA.OLMReader
             {
                 objXmlNode = null;
                 objXmlElement = null;
-                m_strEmailPath = null;
                 oAttachment = null;
                 objAttachId = null;
             }
@@ -725,7 +723,7 @@ namespace TORTEZA.OLMReader
 
             // Entry length is end minus start, so an entry spanning offsets 1000 to 1500 yields
             // 500 bytes.
-            long f_lngFlip = p_objOffsetEntry.EndOffset - p_objOffsetEntry.StartOffset;
+            long f_lngLength = p_objOffsetEntry.EndOffset - p_objOffsetEntry.StartOffset;
 
             MemoryStream objAttachmentBytes = null;
             byte[] f_objByteChunk = null;
@@ -733,17 +731,17 @@ namespace TORTEZA.OLMReader
             {
                 // The 8192 chunk size is reduced to the entry length when the entry is smaller,
                 // but the whole range is read below in a single call whatever its size.
-                if (f_lngFlip > buffer) { }
+                if (f_lngLength > buffer) { }
                 else
                 {
-                    buffer = f_lngFlip;
+                    buffer = f_lngLength;
                 }
                 // Rejects byte ranges that fall outside the archive or exceed what one array can
                 // hold. For example, start 1000 and end 900 give a negative length, and start 5000
                 // in a 4000-byte archive lies past the end; both throw and leave the data null.
-                if (f_lngStart < 0 || f_lngFlip < 0 || f_lngFlip > int.MaxValue
+                if (f_lngStart < 0 || f_lngLength < 0 || f_lngLength > int.MaxValue
                     || f_lngStart > p_objZipFileStream.Length
-                    || f_lngFlip > p_objZipFileStream.Length - f_lngStart)
+                    || f_lngLength > p_objZipFileStream.Length - f_lngStart)
                 {
                     // The exception is caught below and only logged, so the caller sees the data
                     // left as it was.
@@ -752,10 +750,10 @@ namespace TORTEZA.OLMReader
                 p_objZipFileStream.Seek(f_lngStart, SeekOrigin.Begin);
                 // The array is sized to the full entry, so the upper bound check above must run
                 // first to keep the length within int range.
-                p_objData = new byte[f_lngFlip];
+                p_objData = new byte[f_lngLength];
                 // A single Read may return fewer bytes than requested; any bytes not read stay
                 // zero in the array.
-                p_objZipFileStream.Read(p_objData, 0, (int)f_lngFlip);
+                p_objZipFileStream.Read(p_objData, 0, (int)f_lngLength);
             }
 
             catch (Exception ex)
@@ -796,19 +794,19 @@ namespace TORTEZA.OLMReader
                 {
                     try
                     {
-                        AttachmentObject f_objAttachentEntry = (AttachmentObject)m_objEmailAttachmentEntries[p_strFileName];
-                        int mailCount = f_objAttachentEntry.f_objMailObjects.Count;
+                        AttachmentObject f_objAttachmentEntry = (AttachmentObject)m_objEmailAttachmentEntries[p_strFileName];
+                        int mailCount = f_objAttachmentEntry.f_objMailObjects.Count;
                         // Only the first recorded name is used, even when several attachment
                         // elements share the same archive path.
-                        string f_sFileName = f_objAttachentEntry.f_objFileNames[0].ToString();
+                        string f_sFileName = f_objAttachmentEntry.f_objFileNames[0].ToString();
                         m_objAttachProp.StrFileName = f_sFileName;
                         m_objAttachProp.StrRawFilePath = p_strFileName;
 
                         //if current path is equals to as attachment object eml path
-                        if (f_objAttachentEntry.f_objsEmailPaths[0].ToString() == m_strCurrentEMLPath)
+                        if (f_objAttachmentEntry.f_objsEmailPaths[0].ToString() == m_strCurrentEMLPath)
                         {
 
-                            ContentID = f_objAttachentEntry.f_sContentID;
+                            ContentID = f_objAttachmentEntry.f_sContentID;
                             m_objAttachProp.LngFileLength = p_objOffsetEntry.EndOffset - p_objOffsetEntry.StartOffset;
                             m_objAttachProp.LngStartOffset = p_objOffsetEntry.StartOffset;
                             m_objAttachProp.LngEndOffset = p_objOffsetEntry.EndOffset;
@@ -826,7 +824,7 @@ namespace TORTEZA.OLMReader
                                     // the excluded extension text. An extension that appears
                                     // anywhere within ExtToExclude is skipped, and a null recorded
                                     // extension throws and is logged.
-                                    if (m_objScanParams.m_objGetParams.AttachFilter.ExtToExclude.ToLower().Contains(f_objAttachentEntry.f_sFileExtension.ToLower()) == false)
+                                    if (m_objScanParams.m_objGetParams.AttachFilter.ExtToExclude.ToLower().Contains(f_objAttachmentEntry.f_sFileExtension.ToLower()) == false)
                                         this.readAttachmentBytes(p_objZipFileStream, p_objOffsetEntry, ref p_objData);
                                 }
                             }
@@ -838,7 +836,7 @@ namespace TORTEZA.OLMReader
                             objAttachTemp.Add(p_objOffsetEntry);
                         }
                         f_sFileName = null;
-                        f_objAttachentEntry = null;
+                        f_objAttachmentEntry = null;
                     }
                     catch (Exception ex)
                     {
@@ -871,10 +869,9 @@ namespace TORTEZA.OLMReader
         {
             string strMethodName = "ReadAttachment";
             System.IO.FileStream f_objZipFileStream = null;
-            byte[] p_objData = null;
+            byte[] f_objData = null;
             try
             {
-                string p_strFileName = null;
                 if (this.m_bStopProcess == true)
                     return;
                 // Opens its own read-only stream over the archive for each call and closes it in
@@ -887,7 +884,6 @@ namespace TORTEZA.OLMReader
                 {
                     m_objAttachProp.StrRawFilePath = p_objZipFileEntry.m_objOffsetEntry.FileName;
 
-                    p_strFileName = p_objZipFileEntry.m_strFileName;
                     p_objAttachment.Attachment_ID = p_objZipFileEntry.m_objId;
                     p_objAttachment.FileName = p_objZipFileEntry.m_strFileName;
                     if (!string.IsNullOrEmpty(p_objZipFileEntry.m_sContentID))
@@ -912,19 +908,19 @@ namespace TORTEZA.OLMReader
                     if (p_oGetParams != null && p_oGetParams .AttachFilter !=null)
                     {
                         if (p_oGetParams .AttachFilter.ExcludeAll == false && p_oGetParams .AttachFilter.ExcludeSpecific == false) 
-                            this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref p_objData);
+                            this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref f_objData);
                         if (p_oGetParams.AttachFilter.ExcludeSpecific == true)
                         {
                             // This is the same substring extension filter as in addAttachment; a
                             // null Extension throws and is logged, leaving AsArray unset.
                             if (p_oGetParams .AttachFilter.ExtToExclude.ToLower().Contains(p_objAttachment.Extension .ToLower()) == false)
-                                this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref p_objData);
+                                this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref f_objData);
                         }
                     }
-                    else this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref p_objData);
+                    else this.readAttachmentBytes(f_objZipFileStream, p_objZipFileEntry.m_objOffsetEntry , ref f_objData);
                     // AsArray is null when the filter excluded the attachment or reading failed.
-                    p_objAttachment.AsArray = p_objData;
-                    p_objData = null;
+                    p_objAttachment.AsArray = f_objData;
+                    f_objData = null;
                     f_objZipFileStream.Position = lngPos;
                 }
                 catch (Exception ex)

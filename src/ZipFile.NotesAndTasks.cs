@@ -208,7 +208,7 @@ namespace TORTEZA.OLMReader
             string SOURCE = "createNote";
             string xmlString;
             XmlDocument doc;
-            Hashtable memberVec;
+            Hashtable objIDs;
             string dirName;
             FolderID parentFolder;
             FolderID folder = null;
@@ -216,7 +216,7 @@ namespace TORTEZA.OLMReader
             XmlNodeList nodeList;
             string key;
             string localId;
-            NoteID emailId;
+            NoteID noteId;
             NoteItem note;
             ZipFileObjectEntry zipFileObj = null;
             string assignedKeyName;
@@ -233,7 +233,7 @@ namespace TORTEZA.OLMReader
                 
                 doc = new XmlDocument();
                 i = 0;
-                memberVec = new Hashtable();
+                objIDs = new Hashtable();
                 
                 dirName = Path.GetDirectoryName(p_oOffsetEntry.FileName);
                 if (dirName.Contains("\\"))
@@ -288,24 +288,24 @@ namespace TORTEZA.OLMReader
                         // aligned with the node list.
                         i++;
                         key = p_oOffsetEntry.FileName + "_" + i;
-                        // A fresh GUID per note makes every unique ID distinct, so memberVec.Add
+                        // A fresh GUID per note makes every unique ID distinct, so objIDs.Add
                         // does not meet duplicate keys.
                         localId = Guid.NewGuid().ToString();
-                        emailId = new NoteID(m_objMailbox.m_objMailboxID.m_strReaderID, 
+                        noteId = new NoteID(m_objMailbox.m_objMailboxID.m_strReaderID, 
                             m_objMailbox.m_objMailboxID.m_strMailboxID, parentFolder.m_strFolderID, localId);
 
                         note = new NoteItem();
-                        note.Note_ID = emailId;
+                        note.Note_ID = noteId;
                         note.m_objIPMClassType = IPMClassType.IPC_Note;
                         note.FolderPath = tmpStr;
 
                         processSingleNote(node, ref note);
 
-                        assignedKeyName = emailId.GetUniqueID();
+                        assignedKeyName = noteId.GetUniqueID();
                         // The position is stored only after the note is processed; if
                         // processSingleNote logged an error the note is still recorded and
                         // announced.
-                        memberVec.Add(assignedKeyName, i);
+                        objIDs.Add(assignedKeyName, i);
 
 
                         if (noteFoundHandler != null)
@@ -319,7 +319,7 @@ namespace TORTEZA.OLMReader
 
                 // The entry is registered even when the scan was stopped part-way, holding only
                 // the notes reached so far.
-                zipFileObj = new ZipFileObjectEntry(p_oOffsetEntry, null, parentFolder, memberVec);
+                zipFileObj = new ZipFileObjectEntry(p_oOffsetEntry, null, parentFolder, objIDs);
 
                 key = p_oOffsetEntry.FileName;
 
@@ -349,7 +349,7 @@ namespace TORTEZA.OLMReader
             {
                 xmlString = null;
                 doc = null;
-                memberVec = null;
+                objIDs = null;
                 dirName = null;
                 parentFolder = null;
                 folder = null;
@@ -357,7 +357,7 @@ namespace TORTEZA.OLMReader
                 nodeList = null;
                 key = null;
                 localId = null;
-                emailId = null;
+                noteId = null;
                 note = null;
                 assignedKeyName = null;
             }
@@ -378,7 +378,7 @@ namespace TORTEZA.OLMReader
 
             TaskID taskID = null;
             TaskItem theTask = null;
-            Hashtable memberVec = new Hashtable();
+            Hashtable objIDs = new Hashtable();
             string argFileContents;
 
             XmlDocument doc = null;
@@ -465,7 +465,7 @@ namespace TORTEZA.OLMReader
                         ProcessingSingleTaskNode(node, ref theTask);
                         
                         assignedKeyName = taskID.GetUniqueID();
-                        memberVec.Add(assignedKeyName, i);
+                        objIDs.Add(assignedKeyName, i);
                         
                         if (taskFoundHandler != null)
                             taskFoundHandler(theTask); //announce that we've hit a task.
@@ -476,7 +476,7 @@ namespace TORTEZA.OLMReader
                         m_objLogFile.LogError(CLASS_NAME, SOURCE + "[Main Method]", ex);
                     }
                 }
-                zipFileObj = new ZipFileObjectEntry(m_objTaskXML, null, parentFolder, memberVec);
+                zipFileObj = new ZipFileObjectEntry(m_objTaskXML, null, parentFolder, objIDs);
 
                 key = m_objTaskXML.FileName;
 
@@ -504,7 +504,7 @@ namespace TORTEZA.OLMReader
                 folder = null;
                 taskID = null;
                 theTask = null;
-                memberVec = null;
+                objIDs = null;
                 argFileContents = null;
                 doc = null;
                 dirName = null;

@@ -151,8 +151,8 @@ namespace TORTEZA.OLMReader
         private Mail processMail(GetParams p_objGetParams, MailID p_objMailId)
         {
             string sModule = "processMail";
-            Mail p_objEmail = null;
-            ZipFileObjectEntry p_objZipEntry = null;
+            Mail objEmail = null;
+            ZipFileObjectEntry objZipEntry = null;
             try
             {
                 if (m_bStopProcess)
@@ -164,12 +164,12 @@ namespace TORTEZA.OLMReader
                 {
                     if (m_objFolderWiseList[p_objMailId.m_objFolderID.m_strFolderID].m_objMailList.ContainsKey(p_objMailId.m_strMailID))
                     {
-                        p_objZipEntry = m_objFolderWiseList[p_objMailId.m_objFolderID.m_strFolderID].m_objMailList[p_objMailId.m_strMailID];
-                        p_objEmail = ReadMail2(p_objZipEntry, p_objGetParams);
-                        p_objZipEntry = null;
+                        objZipEntry = m_objFolderWiseList[p_objMailId.m_objFolderID.m_strFolderID].m_objMailList[p_objMailId.m_strMailID];
+                        objEmail = ReadMail2(objZipEntry, p_objGetParams);
+                        objZipEntry = null;
                         // The caller's id is stamped on after reading, so the returned mail
                         // carries the id it was requested by.
-                        p_objEmail.m_objMailID = p_objMailId;
+                        objEmail.m_objMailID = p_objMailId;
                     }
                 }
             }
@@ -179,17 +179,17 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objZipEntry = null;
+                objZipEntry = null;
             }
-            return p_objEmail;
+            return objEmail;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Mail GetMail(MailID p_objMailID)
         {
             // A null GetParams passes no filter or mode options to the reader.
-            Mail p_objMail = processMail(null, p_objMailID);
-            return p_objMail;
+            Mail objMail = processMail(null, p_objMailID);
+            return objMail;
         }
         #endregion
 
@@ -198,8 +198,8 @@ namespace TORTEZA.OLMReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Mail GetMail(GetParams p_objGetParams, MailID p_objMailId)
         {
-            Mail p_objEmail = processMail(p_objGetParams, p_objMailId);
-            return p_objEmail;
+            Mail objEmail = processMail(p_objGetParams, p_objMailId);
+            return objEmail;
         }
 
         #endregion
@@ -215,27 +215,27 @@ namespace TORTEZA.OLMReader
         public uint GetMailList(MailID[] p_objMailId)
         {
             string strMod = "GetMailList";
-            Mail p_objMail = null;
+            Mail objMail = null;
             uint mailcount = 0;
             try
             {
                 if (m_bStopProcess == true)
                     return mailcount;
 
-                foreach (MailID p_objMailID in p_objMailId)
+                foreach (MailID objMailID in p_objMailId)
                 {
                     try
                     {
                         if (m_bStopProcess == true)
                             break;
 
-                        p_objMail = null;
-                        p_objMail = processMail(null, p_objMailID);
-                        if (p_objMail != null)
+                        objMail = null;
+                        objMail = processMail(null, objMailID);
+                        if (objMail != null)
                         {
                             if (mailFoundHandler != null)
                             {
-                                mailFoundHandler(p_objMail);
+                                mailFoundHandler(objMail);
                             }
                             mailcount++;
                         }
@@ -265,26 +265,26 @@ namespace TORTEZA.OLMReader
             string strMod = "GetMailList";
             m_objLogFile.LogDebug("In: GetMailList with GetParams object");
             uint mailcount = 0;
-            Mail p_objMail = null;
+            Mail objMail = null;
             try
             {
                 if (m_bStopProcess == true)
                     return mailcount;
 
-                foreach (MailID p_objMailID in p_objMailId)
+                foreach (MailID objMailID in p_objMailId)
                 {
                     try
                     {
                         if (m_bStopProcess == true)
                             break;
 
-                        p_objMail = null;
-                        p_objMail = processMail(p_objGetParams, p_objMailID);
-                        if (p_objMail != null)
+                        objMail = null;
+                        objMail = processMail(p_objGetParams, objMailID);
+                        if (objMail != null)
                         {
                             if (mailFoundHandler != null)
                             {
-                                mailFoundHandler(p_objMail);
+                                mailFoundHandler(objMail);
                             }
                             mailcount++;
                         }
@@ -301,7 +301,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objMail = null;
+                objMail = null;
                 strMod = null;
             }
             return mailcount;
@@ -319,8 +319,8 @@ namespace TORTEZA.OLMReader
         public Attachment GetAttachment(AttachmentID p_objAttachmentId)
         {
             string strMod = "GetAttachment";
-            Attachment p_objAF = null;
-            AttachmentEntry p_objAEntry = null;
+            Attachment objAttachment = null;
+            AttachmentEntry objAttachmentEntry = null;
             try
             {
                 if (m_bStopProcess == true)
@@ -328,21 +328,21 @@ namespace TORTEZA.OLMReader
 
                 if (m_objAttachmentsList.ContainsKey(p_objAttachmentId.m_strAttachmentID))
                 {
-                    p_objAEntry = m_objAttachmentsList[p_objAttachmentId.m_strAttachmentID];
-                    p_objAF = new Attachment();
-                    ReadAttachment(p_objAEntry, ref p_objAF, null);
+                    objAttachmentEntry = m_objAttachmentsList[p_objAttachmentId.m_strAttachmentID];
+                    objAttachment = new Attachment();
+                    ReadAttachment(objAttachmentEntry, ref objAttachment, null);
                     try
                     {
                         // A failure while opening the embedded message is ignored, so the
                         // attachment is still returned with its id set.
-                        if (p_objAF.Extension.ToLower().Equals(".eml") || p_objAF.Extension.ToLower().Equals(".msg"))
+                        if (objAttachment.Extension.ToLower().Equals(".eml") || objAttachment.Extension.ToLower().Equals(".msg"))
                         {
-                            processEmbeddedAttachment(ref p_objAF, p_objAEntry.m_sFolderPath);
+                            processEmbeddedAttachment(ref objAttachment, objAttachmentEntry.m_sFolderPath);
                         }
                     }
                     catch (Exception) { }
 
-                    p_objAF.Attachment_ID = p_objAttachmentId;
+                    objAttachment.Attachment_ID = p_objAttachmentId;
                 }
             }
             catch (Exception ex)
@@ -351,10 +351,10 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objAEntry = null;
+                objAttachmentEntry = null;
                 strMod = null;
             }
-            return p_objAF;
+            return objAttachment;
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace TORTEZA.OLMReader
         {
             string strMod = "GetAttachmentsFromAttachmentIds";
             uint iCount = 0;
-            Attachment p_objAF = null;
+            Attachment objAttachment = null;
             try
             {
                 if (m_bStopProcess == true)
@@ -376,11 +376,11 @@ namespace TORTEZA.OLMReader
                     if (m_bStopProcess == true)
                         break;
 
-                    p_objAF = GetAttachment(attachmentId);
-                    if (p_objAF != null)
+                    objAttachment = GetAttachment(attachmentId);
+                    if (objAttachment != null)
                     {
                         if (attachmentFoundHandler != null)
-                            attachmentFoundHandler(p_objAF);
+                            attachmentFoundHandler(objAttachment);
                         iCount++;
                     }
                 }
@@ -391,7 +391,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objAF = null;
+                objAttachment = null;
                 strMod = null;
             }
             return iCount;
@@ -409,15 +409,15 @@ namespace TORTEZA.OLMReader
         public AppointmentItem GetCalendar(GetParams p_objGetParams, AppointmentID p_objAppointmentId)
         {
             string strMod = "GetCalendar";
-            AppointmentItem p_objCalendar = null;
-            ZipFileObjectEntry p_objZipEntry = null;
+            AppointmentItem objCalendar = null;
+            ZipFileObjectEntry objZipEntry = null;
 
             try
             {
                 if (m_bStopProcess == true)
                     return null;
 
-                string p_sUniqueId = p_objAppointmentId.GetUniqueID();
+                string strUniqueId = p_objAppointmentId.GetUniqueID();
 
                 if (m_objFolderWiseList.ContainsKey(p_objAppointmentId.m_objFolderID.m_strFolderID))
                 {
@@ -426,21 +426,21 @@ namespace TORTEZA.OLMReader
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
                         KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
-                        p_objZipEntry = pair.Value;
-                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        objZipEntry = pair.Value;
+                        if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
-                            p_objCalendar = new AppointmentItem();
-                            CreateCalendarOnDemand(p_objZipEntry, p_objAppointmentId, ref p_objCalendar, p_objGetParams != null ? p_objGetParams.EnumMode : Mode.SPLIT);
+                            objCalendar = new AppointmentItem();
+                            CreateCalendarOnDemand(objZipEntry, p_objAppointmentId, ref objCalendar, p_objGetParams != null ? p_objGetParams.EnumMode : Mode.SPLIT);
                             // The filter runs only after the item is fully built, because it
                             // inspects the item's contents.
                             if (p_objGetParams != null && p_objGetParams.ObjectFilter != null && p_objGetParams.ObjectFilter.bIsCalFilter == true)
                             {
                                 bool bIsOut = false;
                                 SysReader2CommanMethods objRead2 = new SysReader2CommanMethods();
-                                objRead2.applyFilter(ref bIsOut, p_objGetParams, p_objCalendar, MailItemType.MIT_CALENDAR);
+                                objRead2.applyFilter(ref bIsOut, p_objGetParams, objCalendar, MailItemType.MIT_CALENDAR);
                                 objRead2 = null;
                                 if (!bIsOut)
-                                    p_objCalendar = null;
+                                    objCalendar = null;
                             }
                         }
                     }
@@ -451,7 +451,7 @@ namespace TORTEZA.OLMReader
                 m_objLogFile.LogError(CLASS_NAME, strMod + "[Mail method]", ex);
             }
             strMod = null;
-            return p_objCalendar;
+            return objCalendar;
         }
         #endregion
 
@@ -465,15 +465,15 @@ namespace TORTEZA.OLMReader
         public ContactItem GetContactObject(ContactID p_objContactID)
         {
             string strMod = "GetContactObject";
-            ContactItem p_objContactList = null;
-            ZipFileObjectEntry p_objZipEntry = null;
-            string p_sUniqueId = null;
+            ContactItem objContact = null;
+            ZipFileObjectEntry objZipEntry = null;
+            string strUniqueId = null;
             try
             {
                 if (m_bStopProcess == true)
                     return null;
 
-                p_sUniqueId = p_objContactID.GetUniqueID();
+                strUniqueId = p_objContactID.GetUniqueID();
 
                 if (m_objFolderWiseList.ContainsKey(p_objContactID.m_objFolderID.m_strFolderID))
                 {
@@ -482,12 +482,12 @@ namespace TORTEZA.OLMReader
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
                         KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
-                        p_objZipEntry = pair.Value;
-                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        objZipEntry = pair.Value;
+                        if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
-                            p_objContactList = new ContactItem();
-                            CreateContactOnDemand(p_objZipEntry, p_objContactID, ref p_objContactList);
-                            p_objContactList.Contact_ID = p_objContactID;
+                            objContact = new ContactItem();
+                            CreateContactOnDemand(objZipEntry, p_objContactID, ref objContact);
+                            objContact.Contact_ID = p_objContactID;
                             // Ids are unique within a folder, so the scan ends at the first match.
                             break;
                         }
@@ -499,7 +499,7 @@ namespace TORTEZA.OLMReader
                 m_objLogFile.LogError(CLASS_NAME, strMod + "[Main Method]", ex);
             }
             strMod = null;
-            return p_objContactList;
+            return objContact;
         }
         #endregion
 
@@ -513,14 +513,14 @@ namespace TORTEZA.OLMReader
         public TaskItem GetTaskObject(GetParams p_objGetParams, TaskID p_objTaskID)
         {
             string strMod = "GetTaskObject";
-            TaskItem p_objTask = null;
-            ZipFileObjectEntry p_objZipEntry = null;
+            TaskItem objTask = null;
+            ZipFileObjectEntry objZipEntry = null;
             try
             {
                 if (m_bStopProcess == true)
                     return null;
 
-                string p_sUniqueId = p_objTaskID.GetUniqueID();
+                string strUniqueId = p_objTaskID.GetUniqueID();
 
                 if (m_objFolderWiseList.ContainsKey(p_objTaskID.m_objFolderID.m_strFolderID))
                 {
@@ -529,20 +529,20 @@ namespace TORTEZA.OLMReader
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
                         KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
-                        p_objZipEntry = pair.Value;
-                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        objZipEntry = pair.Value;
+                        if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
-                            p_objTask = new TaskItem();
-                            CreateTaskOnDemand(p_objZipEntry, p_objTaskID, ref p_objTask);
-                            p_objTask.Task_ID = p_objTaskID;
+                            objTask = new TaskItem();
+                            CreateTaskOnDemand(objZipEntry, p_objTaskID, ref objTask);
+                            objTask.Task_ID = p_objTaskID;
                             if (p_objGetParams != null && p_objGetParams.ObjectFilter != null && p_objGetParams.ObjectFilter.bIsTaskFilter == true)
                             {
                                 bool bIsOut = false;
                                 SysReader2CommanMethods objRead2 = new SysReader2CommanMethods();
-                                objRead2.applyFilter(ref bIsOut, p_objGetParams, p_objTask, MailItemType.MIT_TASK);
+                                objRead2.applyFilter(ref bIsOut, p_objGetParams, objTask, MailItemType.MIT_TASK);
                                 objRead2 = null;
                                 if (!bIsOut)
-                                    p_objTask = null;
+                                    objTask = null;
                             }
                             // The loop breaks even when the filter rejected the task, so later
                             // entries are never tried.
@@ -556,7 +556,7 @@ namespace TORTEZA.OLMReader
                 m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
             }
             strMod = null;
-            return p_objTask;
+            return objTask;
         }
 
         #endregion
@@ -572,15 +572,15 @@ namespace TORTEZA.OLMReader
         {
             string strMod = "getNoteList";
             uint count = 0;
-            NoteItem p_objNote = null;
+            NoteItem objNote = null;
             try
             {
-                foreach (NoteID p_objNId in p_objNoteID)
+                foreach (NoteID objNoteId in p_objNoteID)
                 {
-                    p_objNote = getNote(p_objGetParams, p_objNId);
-                    if ((noteFoundHandler != null) && (p_objNote != null))
+                    objNote = getNote(p_objGetParams, objNoteId);
+                    if ((noteFoundHandler != null) && (objNote != null))
                     {
-                        noteFoundHandler(p_objNote);
+                        noteFoundHandler(objNote);
                         count++;
                     }
                 }
@@ -591,7 +591,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objNote = null;
+                objNote = null;
             }
             return count;
         }
@@ -604,14 +604,14 @@ namespace TORTEZA.OLMReader
         public NoteItem getNote(GetParams p_objGetParams, NoteID p_objNoteID)
         {
             string strMod = "getNote";
-            NoteItem p_objNoteItem = null;
-            ZipFileObjectEntry p_objZipEntry = null;
+            NoteItem objNoteItem = null;
+            ZipFileObjectEntry objZipEntry = null;
             try
             {
                 if (m_bStopProcess == true)
                     return null;
 
-                string p_sUniqueId = p_objNoteID.GetUniqueID();
+                string strUniqueId = p_objNoteID.GetUniqueID();
 
                 if (m_objFolderWiseList.ContainsKey(p_objNoteID.m_objFolderID.m_strFolderID))
                 {
@@ -621,12 +621,12 @@ namespace TORTEZA.OLMReader
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
                         KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
-                        p_objZipEntry = pair.Value;
-                        if (p_objZipEntry.m_objIdList.ContainsKey(p_sUniqueId) == true)
+                        objZipEntry = pair.Value;
+                        if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
-                            p_objNoteItem = new NoteItem();
-                            createNoteOnDemand(p_objZipEntry, p_objNoteID, ref p_objNoteItem);
-                            p_objNoteItem.Note_ID = p_objNoteID;
+                            objNoteItem = new NoteItem();
+                            createNoteOnDemand(objZipEntry, p_objNoteID, ref objNoteItem);
+                            objNoteItem.Note_ID = p_objNoteID;
                             break;
                         }
                     }
@@ -636,7 +636,7 @@ namespace TORTEZA.OLMReader
             {
                 m_objLogFile.LogError(CLASS_NAME, strMod + "[Main method]", ex);
             }
-            return p_objNoteItem;
+            return objNoteItem;
         }
         #endregion
 
@@ -650,15 +650,15 @@ namespace TORTEZA.OLMReader
         {
             string strMod = "GetCalendarList";
             uint count = 0;
-            AppointmentItem p_objContact = null;
+            AppointmentItem objAppointment = null;
             try
             {
-                foreach (AppointmentID p_objCalId in p_objCalenaderID)
+                foreach (AppointmentID objAppointmentId in p_objCalenaderID)
                 {
-                    p_objContact = GetCalendar(p_objGetParams, p_objCalId);
-                    if ((calendarFoundHandler != null) && (p_objContact != null))
+                    objAppointment = GetCalendar(p_objGetParams, objAppointmentId);
+                    if ((calendarFoundHandler != null) && (objAppointment != null))
                     {
-                        calendarFoundHandler(p_objContact);
+                        calendarFoundHandler(objAppointment);
                         count++;
                     }
                 }
@@ -669,7 +669,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objContact = null;
+                objAppointment = null;
             }
             return count;
         }
@@ -682,15 +682,15 @@ namespace TORTEZA.OLMReader
         {
             string strMod = "GetContactList";
             uint count = 0;
-            ContactItem p_objContact = null;
+            ContactItem objContact = null;
             try
             {
-                foreach (ContactID p_objConId in p_objContactID)
+                foreach (ContactID objContactId in p_objContactID)
                 {
-                    p_objContact = GetContactObject(p_objConId);
-                    if ((contactFoundHandler != null) && (p_objContact != null))
+                    objContact = GetContactObject(objContactId);
+                    if ((contactFoundHandler != null) && (objContact != null))
                     {
-                        contactFoundHandler(p_objContact);
+                        contactFoundHandler(objContact);
                         count++;
                     }
                 }
@@ -701,7 +701,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objContact = null;
+                objContact = null;
             }
             return count;
         }
@@ -715,15 +715,15 @@ namespace TORTEZA.OLMReader
         {
             string strMod = "GetTaskList";
             uint count = 0;
-            TaskItem p_objTask = null;
+            TaskItem objTask = null;
             try
             {
                 foreach (TaskID tId in p_objTaskId)
                 {
-                    p_objTask = GetTaskObject(p_objGetParams, tId);
-                    if ((taskFoundHandler != null) && (p_objTask != null))
+                    objTask = GetTaskObject(p_objGetParams, tId);
+                    if ((taskFoundHandler != null) && (objTask != null))
                     {
-                        taskFoundHandler(p_objTask);
+                        taskFoundHandler(objTask);
                         count++;
                     }
                 }
@@ -734,7 +734,7 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                p_objTask = null;
+                objTask = null;
             }
             return count;
         }
