@@ -44,7 +44,6 @@ namespace TORTEZA.OLMReader
             ObjectList objObjectList = null;
             XmlNodeList objNodeListContact;
             string strUniqueID = null;
-            ContactProperties objContactprops = null;
             string strEntryID;
             string strFolderPath;
             string strContactFolderPath = null;
@@ -149,7 +148,6 @@ namespace TORTEZA.OLMReader
                                     objContact.m_objIPMClassType = IPMClassType.Contact;
                                     objContact.Contact_ID = objContactId;
                                     ProcessingSingleNode(objNode, ref objContact);
-                                    objContactprops = null;
                                     objContact.FoldePath = strContactFolderPath;
                                     strKey = objContactId.GetUniqueID();
                                     // The key is the contact's unique ID and the value is its
@@ -248,7 +246,6 @@ namespace TORTEZA.OLMReader
                 strContactContentBuilder = null;
                 directoryPath = null;
                 objNodeListContact = null;
-                objContactprops = null;
                 strEntryID = null;
                 strUniqueID = null;
                 strFolderPath = null;
@@ -269,17 +266,12 @@ namespace TORTEZA.OLMReader
         {
             string METHOD_NAME = "CreateContactOnDemand";
             FileStream zipFile = null;
-            BinaryReader reader = null;
             XmlDocument contactXMLDOC = null;
-            ContactID objContactId = null;
-            FolderID objParent_Folder_Id = null;
             string strContentBuilder = null;
             ArrayList arrContactXML = null;
             XmlDocument newContactXML = null;
-            byte[] returndata;
             string strFolderPath;
             XmlNodeList objNodeListContact;
-            string strEntryID = null;
             try
             {
                 if (m_bStopProcess)
@@ -341,9 +333,6 @@ namespace TORTEZA.OLMReader
                             }
                             catch (Exception objNew) { m_objLogFile.LogError(CLASS_NAME, METHOD_NAME, objNew); continue; }
                             objNodeListContact = newContactXML.GetElementsByTagName("contact");
-                            // This lookup uses the ID object as the key. Positions are stored
-                            // under the string from GetUniqueID, which is what the next lines use.
-                            string p = (string)p_objZipEntry.m_objIdList[p_objContactId];
                             try
                             {
                                 nItemCount++;
@@ -391,18 +380,13 @@ namespace TORTEZA.OLMReader
                 if (zipFile != null)
                     zipFile.Close();
                 zipFile = null;
-                reader = null;
                 contactXMLDOC = null;
-                objContactId = null;
-                objParent_Folder_Id = null;
                 strContentBuilder = null;
                 arrContactXML = null;
                 newContactXML = null;
                 METHOD_NAME = null;
-                returndata = null;
                 strFolderPath = null;
                 objNodeListContact = null;
-                strEntryID = null;
             }
             
         }
@@ -769,7 +753,6 @@ namespace TORTEZA.OLMReader
         {
             string METHOD_NAME = "CreateCalendars";
             FolderID objAppointmentFolderId = null;
-            BinaryReader reader = null;
             Hashtable objIDs = null;
             ZipFileObjectEntry objZipFileObjEntry = null;
             string strContentBuilder = null;
@@ -828,7 +811,6 @@ namespace TORTEZA.OLMReader
             finally
             { 
                 objAppointmentFolderId = null;
-                reader = null;
                 objIDs = null;
                 objZipFileObjEntry = null;
                 METHOD_NAME = null;

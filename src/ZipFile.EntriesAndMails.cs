@@ -86,7 +86,6 @@ namespace TORTEZA.OLMReader
                    // other names are accepted whatever they end with.
                    if (l_strHeaderFileName.StartsWith("__message_attachment__") ||
                       l_strHeaderFileName.StartsWith("message") ||
-                      l_strHeaderFileName.StartsWith("message") ||
                       l_strHeaderFileName.Contains("com.microsoft.__Attachments") && !l_strHeaderFileName.EndsWith("/") ||
                       l_strHeaderFileName.Contains("Notes.xml") || l_strHeaderFileName.Contains("Contacts.xml") ||
                       l_strHeaderFileName.Contains("Calendar.xml") || l_strHeaderFileName.Contains("Tasks.xml") ||
@@ -115,22 +114,20 @@ namespace TORTEZA.OLMReader
            string METHOD_NAME = "initZipLocalHeader";
            byte[] tempArray = null;
            byte[] fileNameArray = null;
-           Int32 filenameLength;
            FileStream tempInputStream = null;
            BinaryReader brTempReader = null;
            string fileName = null;
            int currentPosition;
-           int lLeft = 0;
+           int iFileNameLength = 0;
            try
            {
-               tempInputStream = new FileStream(FileName.ToString(), FileMode.Open, FileAccess.Read);
+               tempInputStream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
 
                tempInputStream.Position = startOffset;
 
                brTempReader = new BinaryReader(tempInputStream);
                // The fixed part of a local header is 30 bytes long. The file name follows it
                // directly, so after ReadBytes(30) the reader is already at the name.
-               tempArray = new byte[30];
                tempArray = brTempReader.ReadBytes(30);
 
                try
@@ -138,16 +135,15 @@ namespace TORTEZA.OLMReader
                    currentPosition = 26;
                    // The file name length is the little-endian 2-byte field at offset 26. It is
                    // read as signed Int16, so a length above 32767 comes out negative, the
-                   // allocation below throws, and null is returned.
-                   lLeft = System.BitConverter.ToInt16(tempArray, currentPosition);
+                   // read below throws, and null is returned.
+                   iFileNameLength = System.BitConverter.ToInt16(tempArray, currentPosition);
                    currentPosition += 2;
                    // Offset 28 holds the extra field length. It is read here but not used, because
                    // only the name is needed.
                    System.BitConverter.ToInt16(tempArray, currentPosition);
                    try
                    {
-                       fileNameArray = new byte[lLeft];
-                       fileNameArray = brTempReader.ReadBytes(lLeft);
+                       fileNameArray = brTempReader.ReadBytes(iFileNameLength);
                        // Entry names are decoded as UTF-8. For example, a length of 12 reads
                        // exactly the 12 bytes after the fixed header.
                        fileName = Encoding.UTF8.GetString(fileNameArray);
@@ -201,7 +197,7 @@ namespace TORTEZA.OLMReader
                // One read-only stream is opened for the whole loop and passed to every
                // Read_FileEntry call. Those calls seek on it, so it must not be shared with
                // another thread.
-               l_objZipFileStream = new FileStream(FileName.ToString(), FileMode.Open, FileAccess.Read);
+               l_objZipFileStream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
                while (m_breadQueue)
                {
                    try
@@ -227,8 +223,8 @@ namespace TORTEZA.OLMReader
                                    // Progress is the end offset of the entry just read as a share
                                    // of the archive length. For example, an entry ending at
                                    // 5,000,000 in a 20,000,000-byte file reports 25.
-                                   float l_flPr = (float)((float)l_objOffsetEntry.EndOffset / (float)l_objZipFileStream.Length);
-                                   int l_iProgress = (int)((float)l_flPr * 100);
+                                   float l_flPr = (float)l_objOffsetEntry.EndOffset / l_objZipFileStream.Length;
+                                   int l_iProgress = (int)(l_flPr * 100);
                                    // A result of 0 is not reported, so progress starts from the
                                    // first whole percent.
                                    if (l_iProgress > 0 && l_iProgress <= 100)
@@ -264,7 +260,6 @@ namespace TORTEZA.OLMReader
                // processes the rest, but it no longer waits on the event.
                if (m_objQueue != null && m_objQueue.Count > 0)
                {
-                   int icount = m_objQueue.Count;
                    while (m_objQueue.Count > 0)
                    {
                        try
@@ -280,8 +275,8 @@ namespace TORTEZA.OLMReader
                                if (l_objOffsetEntry.isValidPK)
                                {
                                    Read_FileEntry(l_objZipFileStream, l_objOffsetEntry);
-                                   float l_flPr = (float)((float)l_objOffsetEntry.EndOffset / (float)l_objZipFileStream.Length);
-                                   int l_iProgress = (int)((float)l_flPr * 100);
+                                   float l_flPr = (float)l_objOffsetEntry.EndOffset / l_objZipFileStream.Length;
+                                   int l_iProgress = (int)(l_flPr * 100);
                                    if (l_iProgress > 0 && l_iProgress <= 100)
                                    {
                                        if (progressUpdate != null)
@@ -385,8 +380,7 @@ namespace TORTEZA.OLMReader
                         // Message entries are checked first, so a name that starts with "message"
                         // is always treated as mail, even if it also contains one of the later
                         // markers.
-                        if (Path.GetFileName(l_strFileName).StartsWith("__message_attachment__") || Path.GetFileName(l_strFileName).StartsWith("message")
-                                  || Path.GetFileName(l_strFileName).StartsWith("message"))
+                        if (Path.GetFileName(l_strFileName).StartsWith("__message_attachment__") || Path.GetFileName(l_strFileName).StartsWith("message"))
                         {
                             try
                             {
@@ -527,8 +521,7 @@ namespace TORTEZA.OLMReader
                 // cast to int, so one entry must fit in a single array.
                 p_objZipFileStream.Seek(p_oOffsetEntry.StartOffset, SeekOrigin.Begin);
                 br = new BinaryReader(p_objZipFileStream);
-                b = new byte[(p_oOffsetEntry.EndOffset) - (p_oOffsetEntry.StartOffset)];
-                b = br.ReadBytes((int)((p_oOffsetEntry.EndOffset) - (p_oOffsetEntry.StartOffset)));
+                b = br.ReadBytes((int)(p_oOffsetEntry.EndOffset - p_oOffsetEntry.StartOffset));
 
 
                 // Data counts as compressed only when the compressed size is positive and smaller
@@ -603,7 +596,7 @@ namespace TORTEZA.OLMReader
 
                 // This is everything in the entry name before the messages marker. It is kept as a
                 // prefix so that folders from different parts of the archive stay apart.
-                String cat = p_oOffsetEntry.FileName.Substring(0, p_oOffsetEntry.FileName.IndexOf(@"com.microsoft.__Messages"));
+                string strArchivePrefix = p_oOffsetEntry.FileName.Substring(0, p_oOffsetEntry.FileName.IndexOf(@"com.microsoft.__Messages"));
                 // The value 25 skips the 24-character marker "com.microsoft.__Messages" and the
                 // separator after it. For example,
                 // "Local/com.microsoft.__Messages/Inbox/message_1.xml" gives "Inbox", and with the
@@ -612,7 +605,7 @@ namespace TORTEZA.OLMReader
                 // point.
                 folderPath = Path.GetDirectoryName(ReplaceSpecialChar(p_oOffsetEntry.FileName).Substring(p_oOffsetEntry.FileName.IndexOf(@"com.microsoft.__Messages") + 25, p_oOffsetEntry.FileName.Length - (p_oOffsetEntry.FileName.IndexOf(@"com.microsoft.__Messages") + 25)));
 
-                folderPath = cat + folderPath;
+                folderPath = strArchivePrefix + folderPath;
                 // The result is also left in the folderPath field, which ReadMail and ReadMail2
                 // read after this call. Calls that set and read that field must not overlap.
                 p_sFolderPath = folderPath;
@@ -747,7 +740,7 @@ namespace TORTEZA.OLMReader
             {
                 // The MailBee message is disposed here even when an exception occurred partway
                 // through.
-                if ((object)l_oMailMessage != null)
+                if (l_oMailMessage != null)
                 {
                     l_oMailMessage.Dispose();
                 }
@@ -803,7 +796,7 @@ namespace TORTEZA.OLMReader
 
                 // This opens its own stream, so it does not seek the stream owned by the dequeue
                 // thread.
-                l_objZipFileStream = new FileStream(FileName.ToString(), FileMode.Open, FileAccess.Read);
+                l_objZipFileStream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
 
                 string l_strFolderPath = null;
                 bool bReadEmail = GetXmlData(l_objZipFileStream, p_objZipFileObject.m_objZipOffsetEntry, ref l_oXmlDoc, ref l_strFolderPath);
@@ -855,12 +848,12 @@ namespace TORTEZA.OLMReader
                 {
                     try
                     {
-                        #region MyRegion
+                        #region find the attachment entry
                         SysToolsDictEnum<string, AttachmentEntry> l_objAttachmentEnum = m_objAttachmentsList.GetEnumerator();
                         l_objAttachmentEnum.Reset();
                         while (l_objAttachmentEnum.MoveNext())
                         {
-                            KeyValuePair<string, AttachmentEntry> item = (KeyValuePair<string, AttachmentEntry>)l_objAttachmentEnum.Current;
+                            KeyValuePair<string, AttachmentEntry> item = l_objAttachmentEnum.Current;
                             l_oAttachmentEntry = item.Value;
 
                             if (l_oAttachmentEntry.m_objOffsetEntry.FileName.Equals(strAttachName))
@@ -990,7 +983,7 @@ namespace TORTEZA.OLMReader
             {
                 if (l_objZipFileStream != null)
                     l_objZipFileStream.Close();
-                if ((object)l_oMailMessage != null)
+                if (l_oMailMessage != null)
                     l_oMailMessage.Dispose();
 
                 l_oMailMessage = null;
@@ -1036,7 +1029,7 @@ namespace TORTEZA.OLMReader
                         {
                             try
                             {
-                                KeyValuePair<string, Folder> item = (KeyValuePair<string, Folder>)l_objFolderEnum.Current;
+                                KeyValuePair<string, Folder> item = l_objFolderEnum.Current;
                                 Folder l_objTempFolderID = item.Value;
                                 string l_strFolderPath = p_strFolderPath;
                                 if (l_strFolderPath.Contains(@"/"))
@@ -1184,7 +1177,6 @@ namespace TORTEZA.OLMReader
                 // returns null if the seek or read fails.
                 p_objZipFileStream.Seek(p_LStartOffset, SeekOrigin.Begin);
                 br = new BinaryReader(p_objZipFileStream);
-                b = new byte[p_LEndOffset - p_LStartOffset];
                 // The range length is cast to int, so it must fit in a single array.
                 b = br.ReadBytes((int)(p_LEndOffset - p_LStartOffset));
 

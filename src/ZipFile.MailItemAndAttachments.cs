@@ -719,14 +719,11 @@ namespace TORTEZA.OLMReader
             string strMethodName = "readAttachmentBytes";
             long buffer = 8192;
             long f_lngStart = p_objOffsetEntry.StartOffset;
-            long f_intStart2 = 0;
 
             // Entry length is end minus start, so an entry spanning offsets 1000 to 1500 yields
             // 500 bytes.
             long f_lngLength = p_objOffsetEntry.EndOffset - p_objOffsetEntry.StartOffset;
 
-            MemoryStream objAttachmentBytes = null;
-            byte[] f_objByteChunk = null;
             try
             {
                 // The 8192 chunk size is reduced to the entry length when the entry is smaller,
@@ -762,8 +759,6 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                objAttachmentBytes = null;
-                f_objByteChunk = null;
             }
         }
 
@@ -795,7 +790,6 @@ namespace TORTEZA.OLMReader
                     try
                     {
                         AttachmentObject f_objAttachmentEntry = (AttachmentObject)m_objEmailAttachmentEntries[p_strFileName];
-                        int mailCount = f_objAttachmentEntry.f_objMailObjects.Count;
                         // Only the first recorded name is used, even when several attachment
                         // elements share the same archive path.
                         string f_sFileName = f_objAttachmentEntry.f_objFileNames[0].ToString();

@@ -28,7 +28,6 @@ namespace TORTEZA.OLMReader
         {
             string SOURCE = "createNote";
             XmlElement noteRoot;
-            string tmpStr;
             XmlNodeList cateNode;
 
             try
@@ -39,7 +38,6 @@ namespace TORTEZA.OLMReader
                 // that minimum date.
                 if (RetrieveProperties("OPFNoteCopyCreationDate", noteRoot) != "")
                     p_oNote.CreationTime = Convert.ToDateTime(readHeaderDateValues("OPFNoteCopyCreationDate", noteRoot));
-                tmpStr = null;
                 // The XPath starts with "//", so it searches the whole document the cloned node
                 // belongs to, not only this note; every category in the file can be collected.
                 cateNode = noteRoot.Clone().SelectNodes("//OPFNoteCopyCategoryList//category");
@@ -74,7 +72,6 @@ namespace TORTEZA.OLMReader
             finally
             {
                 noteRoot = null;
-                tmpStr = null;
                 cateNode = null;
             }
         }
@@ -90,7 +87,6 @@ namespace TORTEZA.OLMReader
             string xmlString;
             XmlDocument doc;
 
-            Hashtable localIdList;
 
             string dirName;
             string folderPath;
@@ -112,7 +108,6 @@ namespace TORTEZA.OLMReader
                 
                 doc = new XmlDocument();
 
-                localIdList = new Hashtable();
 
                 dirName = Path.GetDirectoryName(p_objZipFileEntry.m_objZipOffsetEntry.FileName);
                 // Directory names may come with either separator; they are unified to '/' before
@@ -169,7 +164,7 @@ namespace TORTEZA.OLMReader
                     int index = (int)p_objZipFileEntry.m_objIdList[ID];
                     // The reloaded file must yield its note elements in the same order as during
                     // the first scan, or this index points at a different note.
-                    XmlNode node = (XmlNode)nodeList[(int)(index - 1)];
+                    XmlNode node = nodeList[index - 1];
 
                     processSingleNote(node, ref p_oNote);
                 }
@@ -189,7 +184,6 @@ namespace TORTEZA.OLMReader
 
                 xmlString = null;
                 doc = null;
-                localIdList = null;
                 dirName = null;
                 folderPath = null;
                 nodeList = null;
@@ -594,7 +588,7 @@ namespace TORTEZA.OLMReader
                     // The lookup by unique ID must match a key added in CreateTasks; the 1-based
                     // position is shifted to a 0-based node index.
                     int index = (int)p_objZipFileEntry.m_objIdList[ID];
-                    XmlNode node = (XmlNode)nodeList[index - 1];
+                    XmlNode node = nodeList[index - 1];
 
 
                     ProcessingSingleTaskNode(node, ref p_objTask);
@@ -632,7 +626,6 @@ namespace TORTEZA.OLMReader
         {
             string SOURCE = "ProcessingSingleTaskNode";
             
-            string contentTxt = "";
             string subStr = "";
             string recurrenceTxt = String.Empty;
             
@@ -879,7 +872,6 @@ namespace TORTEZA.OLMReader
             }
             finally
             {
-                contentTxt = null;
                 subStr = null;
                 recurrenceTxt = null;
                 taskRoot = null;
@@ -966,10 +958,9 @@ namespace TORTEZA.OLMReader
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string readHeaderDateValues(string p_PropertyName, XmlElement p_oCalendarElement , string p_strTimeToReturn)
         {
-            string SOURCE = "readHeaderDateValues";
             string output = null;
             double f_Days=0;
-            TimeSpan timeZhone = new TimeSpan(0, 0, 0);
+            TimeSpan timeZone = new TimeSpan(0, 0, 0);
             
             DateTime dt = DateTime.MinValue;
             
@@ -997,7 +988,7 @@ namespace TORTEZA.OLMReader
                         
                     // A value without a '.' makes the second index fail, and the caught exception
                     // returns DateTime.MinValue as text.
-                    timeZhone = new TimeSpan(Convert.ToInt32(onlyTimeInNumber[0]), Convert.ToInt32(onlyTimeInNumber[1]), 0);
+                    timeZone = new TimeSpan(Convert.ToInt32(onlyTimeInNumber[0]), Convert.ToInt32(onlyTimeInNumber[1]), 0);
                 }
             }
             catch (Exception ex)
@@ -1009,11 +1000,10 @@ namespace TORTEZA.OLMReader
                 
                 return output;
             }
-            SOURCE = null;
             
             m_objLogFile.LogError(CLASS_NAME, " === OUT  readHeaderDateValues. ", "");
 
-            return (dt.Add(timeZhone)).ToString();
+            return (dt.Add(timeZone)).ToString();
         }
         #endregion
 

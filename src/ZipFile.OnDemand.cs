@@ -35,18 +35,17 @@ namespace TORTEZA.OLMReader
 
             FileStream fs = null;
             BinaryReader streamReader = null;
-            long bytesRead = 0;
+            int bytesRead = 0;
             try
             {
                 //Reinitialize
-                p_objHeader.Signature = 0x04034b50;
+                p_objHeader.Signature = ZIP_CONSTANT.ZIP_LOCAL_HEADER;
 
                 // Each call opens its own read-only stream on the archive, and the inner finally
                 // always closes it.
                 fs = new FileStream(FileName, FileMode.Open, FileAccess.Read);
                 fs.Position = p_objZipEntry.StartOffset;
                 streamReader = new BinaryReader(fs);
-                bytesFromStreamReader = new byte[30];
                 // The fixed part of a local header is always 30 bytes. Near the end of the file
                 // ReadBytes returns fewer bytes, and BitConverter then throws. That error is
                 // logged and the entry's StartOffset stays unchanged.
@@ -57,43 +56,42 @@ namespace TORTEZA.OLMReader
                     // The field order and widths follow the ZIP local header layout:
                     // 4+2+2+2+2+2+4+4+4+2+2 = 30 bytes. BitConverter reads in machine byte order,
                     // which matches the little-endian ZIP fields on little-endian machines.
-                    p_objHeader.Signature = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead); //sig
+                    p_objHeader.Signature = BitConverter.ToInt32(bytesFromStreamReader, bytesRead); //sig
                     bytesRead += 4;
 
-                    p_objHeader.Version = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //version
+                    p_objHeader.Version = BitConverter.ToInt16(bytesFromStreamReader, bytesRead); //version
                     bytesRead += 2;
 
-                    p_objHeader.GenPurposeFlag = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //flags
+                    p_objHeader.GenPurposeFlag = BitConverter.ToInt16(bytesFromStreamReader, bytesRead); //flags
                     bytesRead += 2;
 
-                    p_objHeader.CompressionMethod = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //compression
+                    p_objHeader.CompressionMethod = BitConverter.ToInt16(bytesFromStreamReader, bytesRead); //compression
                     bytesRead += 2;
 
-                    p_objHeader.LastModFileTime = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //File time
+                    p_objHeader.LastModFileTime = BitConverter.ToInt16(bytesFromStreamReader, bytesRead); //File time
                     bytesRead += 2;
 
-                    p_objHeader.LastModFileDate = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead); //File date
+                    p_objHeader.LastModFileDate = BitConverter.ToInt16(bytesFromStreamReader, bytesRead); //File date
                     bytesRead += 2;
 
-                    p_objHeader.Crc = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead); //CRC
+                    p_objHeader.Crc = BitConverter.ToInt32(bytesFromStreamReader, bytesRead); //CRC
                     bytesRead += 4;
 
-                    p_objHeader.CompressedSize = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead);
+                    p_objHeader.CompressedSize = BitConverter.ToInt32(bytesFromStreamReader, bytesRead);
                     bytesRead += 4;
 
-                    p_objHeader.UncompressedSize = BitConverter.ToInt32(bytesFromStreamReader, (int)bytesRead);
+                    p_objHeader.UncompressedSize = BitConverter.ToInt32(bytesFromStreamReader, bytesRead);
                     bytesRead += 4;
 
-                    p_objHeader.FileNameLength = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead);
+                    p_objHeader.FileNameLength = BitConverter.ToInt16(bytesFromStreamReader, bytesRead);
                     bytesRead += 2;
 
-                    p_objHeader.ExtraFieldLength = BitConverter.ToInt16(bytesFromStreamReader, (int)bytesRead);
+                    p_objHeader.ExtraFieldLength = BitConverter.ToInt16(bytesFromStreamReader, bytesRead);
                     try
                     {
                         // The name follows directly after the fixed 30 bytes, so this read needs
                         // no seek.
-                        blob_String = new byte[(int)p_objHeader.FileNameLength];
-                        blob_String = streamReader.ReadBytes((int)p_objHeader.FileNameLength);
+                        blob_String = streamReader.ReadBytes(p_objHeader.FileNameLength);
                         p_objZipEntry.int_compressed = p_objHeader.CompressedSize;
                         p_objZipEntry.int_uncompressed = p_objHeader.UncompressedSize;
                         p_objZipEntry.FileName = System.Text.Encoding.UTF8.GetString(blob_String);
@@ -425,7 +423,7 @@ namespace TORTEZA.OLMReader
                     objEnumerator.Reset();
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
-                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        KeyValuePair<string, ZipFileObjectEntry> pair = objEnumerator.Current;
                         objZipEntry = pair.Value;
                         if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
@@ -481,7 +479,7 @@ namespace TORTEZA.OLMReader
                     objEnumerator.Reset();
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
-                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        KeyValuePair<string, ZipFileObjectEntry> pair = objEnumerator.Current;
                         objZipEntry = pair.Value;
                         if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
@@ -528,7 +526,7 @@ namespace TORTEZA.OLMReader
                     objEnumerator.Reset();
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
-                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        KeyValuePair<string, ZipFileObjectEntry> pair = objEnumerator.Current;
                         objZipEntry = pair.Value;
                         if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {
@@ -620,7 +618,7 @@ namespace TORTEZA.OLMReader
 
                     while (objEnumerator.MoveNext() && (m_bStopProcess == false))
                     {
-                        KeyValuePair<string, ZipFileObjectEntry> pair = (KeyValuePair<string, ZipFileObjectEntry>)objEnumerator.Current;
+                        KeyValuePair<string, ZipFileObjectEntry> pair = objEnumerator.Current;
                         objZipEntry = pair.Value;
                         if (objZipEntry.m_objIdList.ContainsKey(strUniqueId) == true)
                         {

@@ -415,11 +415,9 @@ namespace TORTEZA.OLMReader
                     p_objCalProp.IntInterval = Convert.ToInt32(strInterval);
 
                 int intDuration = 0;
-                DateTime objSDate = DateTime.Now;
-                objSDate = (oTimeZone.ToLocalTime(System.Convert.ToDateTime(readHeaderDateValues("OPFCalendarEventCopyStartTime", p_objXMLElement, m_strTimeToReturn))));
-                DateTime objEDate = DateTime.Now;
+                DateTime objSDate = oTimeZone.ToLocalTime(System.Convert.ToDateTime(readHeaderDateValues("OPFCalendarEventCopyStartTime", p_objXMLElement, m_strTimeToReturn)));
                 // For tasks, the duration runs up to the due date, not to an event end time.
-                objEDate = (oTimeZone.ToLocalTime(System.Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyDueDateTime", p_objXMLElement, m_strTimeToReturn))));
+                DateTime objEDate = oTimeZone.ToLocalTime(System.Convert.ToDateTime(readHeaderDateValues("OPFTaskCopyDueDateTime", p_objXMLElement, m_strTimeToReturn)));
                 calculateTimeDuration(objSDate, objEDate, out intDuration);
                 p_objCalProp.IntDuration = intDuration;
 
@@ -608,12 +606,10 @@ namespace TORTEZA.OLMReader
                     p_objCalProp.IntInterval = Convert.ToInt32(strInterval);
 
                 int intDuration = 0;
-                DateTime objSDate = DateTime.Now;
-                objSDate = (DateTime.Parse(readHeaderDateValues("OPFCalendarEventCopyStartTime", p_objXMLElement, m_strTimeToReturn)));
-                DateTime objEDate = DateTime.Now;
+                DateTime objSDate = DateTime.Parse(readHeaderDateValues("OPFCalendarEventCopyStartTime", p_objXMLElement, m_strTimeToReturn));
                 // The duration runs from the event start time to its end time and is measured in
                 // minutes by calculateTimeDuration.
-                objEDate  =(DateTime.Parse(readHeaderDateValues("OPFCalendarEventCopyEndTime", p_objXMLElement, m_strTimeToReturn)));
+                DateTime objEDate = DateTime.Parse(readHeaderDateValues("OPFCalendarEventCopyEndTime", p_objXMLElement, m_strTimeToReturn));
 
                 calculateTimeDuration(objSDate, objEDate, out intDuration);
                 p_objCalProp.IntDuration = intDuration;
@@ -796,7 +792,6 @@ namespace TORTEZA.OLMReader
         private string RetrieveProperties(string p_PropertyName, XmlElement p_oCalendarElement)
         {
             string strProperty = "";
-            string METHOD_NAME = "RetrieveProperties"; 
       
             try
             {
@@ -813,7 +808,6 @@ namespace TORTEZA.OLMReader
                 strProperty = "";
             }
 
-            METHOD_NAME = null;
             return strProperty;
 
         }
@@ -877,7 +871,7 @@ namespace TORTEZA.OLMReader
                 {
                     try
                     {
-                        if (sResult == String.Empty || sResult == string.Empty)
+                        if (sResult == string.Empty)
                             continue;
                         if (bAdded == true)
                         {

@@ -250,7 +250,7 @@ namespace TORTEZA.OLMReader
                 // Each worker gets an equal share of the file, by integer division. For example,
                 // 300,000,000 bytes over 4 threads gives chunks starting at 0, 75,000,000,
                 // 150,000,000 and 225,000,000, each 75,000,000 bytes long.
-                long lThereadSize = lFileSize / p_objScanParams.m_iNumOfThreadsInPool;
+                long lThreadSize = lFileSize / p_objScanParams.m_iNumOfThreadsInPool;
                 long lWorkingFileSize = 0;
                 m_objThreadParams = new ThreadParams[p_objScanParams.m_iNumOfThreadsInPool];
 
@@ -261,9 +261,9 @@ namespace TORTEZA.OLMReader
                     m_objThreadParams[l].m_iThreadContext = l;
                     m_objThreadParams[l].m_lTotalFileSize = lFileSize;
                     m_objThreadParams[l].m_lStartChunk = lWorkingFileSize;
-                    m_objThreadParams[l].m_lEndChunk = lWorkingFileSize + lThereadSize;
+                    m_objThreadParams[l].m_lEndChunk = lWorkingFileSize + lThreadSize;
                     m_objThreadParams[l].m_doneEvent = new ManualResetEvent(false);
-                    lWorkingFileSize = lWorkingFileSize + lThereadSize;
+                    lWorkingFileSize = lWorkingFileSize + lThreadSize;
                     // Each chunk runs on a thread-pool thread. Its ThreadParams carries the byte
                     // range and the done event that scan waits on below.
                     ThreadPool.QueueUserWorkItem(
@@ -304,8 +304,8 @@ namespace TORTEZA.OLMReader
                         while (objDictEnum.MoveNext())
                         {
                             lCountItems = 0;
-                            var objNodeItem = (KeyValuePair<string, ObjectList>)objDictEnum.Current;
-                            objObjectList = (ObjectList)objNodeItem.Value;
+                            var objNodeItem = objDictEnum.Current;
+                            objObjectList = objNodeItem.Value;
                             objClsFolderCompleted = new ClsFolderCompletion();
                             if (objObjectList==null)
                             {
@@ -400,7 +400,7 @@ namespace TORTEZA.OLMReader
                 objDictEnum.Reset();
                 while (objDictEnum.MoveNext())
                 {
-                    objZipFileObjectEntry = ((KeyValuePair<string, ZipFileObjectEntry>)objDictEnum.Current).Value;
+                    objZipFileObjectEntry = objDictEnum.Current.Value;
                     if (objZipFileObjectEntry==null)
                     {
                         continue;
@@ -476,7 +476,6 @@ namespace TORTEZA.OLMReader
             bool bisZipEntryEnded = false;
             long lZipEntryOffset = -1;
             long lZipEntryEndOffset = -1;
-            string zipEnteryName = string.Empty;
             ZipEntryOffset objZipEntryOffset = null;
             try
             {
@@ -682,8 +681,6 @@ namespace TORTEZA.OLMReader
                 bytMailData = null;
                 objZipEntryOffset = null;
                 METHOD_NAME = null;
-                bytMailData = null;
-                zipEnteryName = null;
                 // The done event is always set, even after an exception. Otherwise scan would wait
                 // on it forever. The consumer is also woken so it can recheck its exit conditions.
                 oThreadParams.m_doneEvent.Set();
@@ -696,7 +693,7 @@ namespace TORTEZA.OLMReader
         /// the first header in the file. This depends on m_BytArrExtractVer having been filled by
         /// readFirstPKHeader, and on at least 6 bytes from p_iIndex being in the buffer.
         /// </summary>
-        private bool IsPKMarkerFound_(ref byte[] p_bytMailData, ref int p_iIndex)
+        private bool IsPKMarkerAndVersionFound(ref byte[] p_bytMailData, ref int p_iIndex)
         {
             if (p_bytMailData[p_iIndex] == 0x50 && p_bytMailData[p_iIndex + 1] == 0x4B && p_bytMailData[p_iIndex + 2] == 0x03 &&
                 p_bytMailData[p_iIndex + 3] == 0x04 && p_bytMailData[p_iIndex + 4] == m_BytArrExtractVer[0] && p_bytMailData[p_iIndex + 5] == m_BytArrExtractVer[1])
