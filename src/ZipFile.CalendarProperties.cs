@@ -153,7 +153,7 @@ namespace TORTEZA.OLMReader
 			
 			Recurrence recItem = null;
 			string strRecPattern = null;
-			DateTime sRecStartDate;
+			DateTime dRecStartDate;
 			DateTime dRecEndDate;
 			Daily dailyRecur = null;
 			Weekly weeklyRecur = null;
@@ -172,7 +172,7 @@ namespace TORTEZA.OLMReader
 					
 					if (recItem != null)
 					{
-						sRecStartDate = recItem.RecurrenceStartDate;
+						dRecStartDate = recItem.RecurrenceStartDate;
 						
 						
 						// The branches compare the lowercase enum name, so only daily, weekly,
@@ -189,7 +189,7 @@ namespace TORTEZA.OLMReader
 								
 								if (dailyRecur.EveryWeekDay == true)
 								{
-									strRecPattern = "Occurs every weekday effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every weekday effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
 								{
@@ -197,10 +197,10 @@ namespace TORTEZA.OLMReader
 									
 									if (iRecInterval > 1)
 									{
-										strRecPattern = "Occurs everey " + iRecInterval + "days effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+										strRecPattern = "Occurs everey " + iRecInterval + "days effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 									}
 									else
-										strRecPattern = "Occurs everey day effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+										strRecPattern = "Occurs everey day effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 							else
@@ -210,7 +210,7 @@ namespace TORTEZA.OLMReader
 								
 								if (dailyRecur.EveryWeekDay == true)
 								{
-									strRecPattern = "Occurs every weekday effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every weekday effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
 								{
@@ -218,10 +218,10 @@ namespace TORTEZA.OLMReader
 									
 									if (iRecInterval > 1)
 									{
-										strRecPattern = "Occurs everey " + iRecInterval + "days effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+										strRecPattern = "Occurs everey " + iRecInterval + "days effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 									}
 									else
-										strRecPattern = "Occurs everey day effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+										strRecPattern = "Occurs everey day effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 						}
@@ -240,10 +240,10 @@ namespace TORTEZA.OLMReader
 								
 								if (iRecInterval > 1)
 								{
-									strRecPattern = "Occurs every " + iRecInterval + " weeks on " + strWeekDays + " effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + iRecInterval + " weeks on " + strWeekDays + " effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
-									strRecPattern = "Occurs every " + strWeekDays + " effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + strWeekDays + " effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 							}
 							else
 							{
@@ -251,10 +251,10 @@ namespace TORTEZA.OLMReader
 								MapWeekDays(ref strWeekDays);
 								if (iRecInterval > 1)
 								{
-									strRecPattern = "Occurs every " + iRecInterval + " weeks on " + strWeekDays + " effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + iRecInterval + " weeks on " + strWeekDays + " effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
-									strRecPattern = "Occurs every " + strWeekDays + " effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + strWeekDays + " effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 							}
 						}
 						else if (strRecPattern.ToLower().Equals("monthly"))
@@ -269,11 +269,11 @@ namespace TORTEZA.OLMReader
 							{
 								if (recSubType == RecSubType.Type1)
 								{
-									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 								else if (recSubType == RecSubType.Type2)
 								{
-									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 							else
@@ -281,11 +281,11 @@ namespace TORTEZA.OLMReader
 								dRecEndDate = recItem.RecurrenceEndDate;
 								if (recSubType == RecSubType.Type1)
 								{
-									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 								else if (recSubType == RecSubType.Type2)
 								{
-									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 						}
@@ -302,11 +302,11 @@ namespace TORTEZA.OLMReader
 								
 								if (recSubType == RecSubType.Type1)
 								{
-									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
 								{
-									strRecPattern = "Occurs the " + yearlyRecur.RepeatforUnit + " " + yearlyRecur.WeekDaysEnum.ToString() + " of " + yearlyRecur.MonthOfYearEnum.ToString() + " effective " + sRecStartDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs the " + yearlyRecur.RepeatforUnit + " " + yearlyRecur.WeekDaysEnum.ToString() + " of " + yearlyRecur.MonthOfYearEnum.ToString() + " effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 							else
@@ -314,11 +314,11 @@ namespace TORTEZA.OLMReader
 								dRecEndDate = recItem.RecurrenceEndDate;
 								if (recSubType == RecSubType.Type1)
 								{
-									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 								else
 								{
-									strRecPattern = "Occurs the " + yearlyRecur.RepeatforUnit + " " + yearlyRecur.WeekDaysEnum.ToString() + " of " + yearlyRecur.MonthOfYearEnum.ToString() + " effective " + sRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
+									strRecPattern = "Occurs the " + yearlyRecur.RepeatforUnit + " " + yearlyRecur.WeekDaysEnum.ToString() + " of " + yearlyRecur.MonthOfYearEnum.ToString() + " effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
 							}
 						}
@@ -821,27 +821,27 @@ namespace TORTEZA.OLMReader
 			
 			isRecurring = null;
 			
-			string strCate1 = "";
+			string strCategories = "";
 			
 			// As with attendees, "//" searches the whole cloned document; a non-empty list found
 			// here replaces the raw category text set earlier.
-			XmlNode cat = oCalendarElement.Clone().SelectSingleNode("//OPFCalendarEventCopyCategoryList");
+			XmlNode objCategoryList = oCalendarElement.Clone().SelectSingleNode("//OPFCalendarEventCopyCategoryList");
 			
-			if (cat != null)
+			if (objCategoryList != null)
 			{
-				foreach (XmlNode cat1 in cat)
+				foreach (XmlNode objCategory in objCategoryList)
 				{
-					if (cat1.Attributes["OPFCategoryCopyName"] != null)
+					if (objCategory.Attributes["OPFCategoryCopyName"] != null)
 					{
-						strCate1 = strCate1 + cat1.Attributes["OPFCategoryCopyName"].Value + ",";
+						strCategories = strCategories + objCategory.Attributes["OPFCategoryCopyName"].Value + ",";
 					}
 				}
 			}
 			
-			if (!string.IsNullOrEmpty(strCate1))
+			if (!string.IsNullOrEmpty(strCategories))
 			{
-				p_objAppointmentItem.Categories = strCate1.TrimEnd(',');
-				strCate1 = null;
+				p_objAppointmentItem.Categories = strCategories.TrimEnd(',');
+				strCategories = null;
 			}
 			}
 			catch (Exception ex)

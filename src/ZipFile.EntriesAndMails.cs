@@ -242,8 +242,8 @@ namespace TORTEZA.OLMReader
                            // When the queue is empty, the thread blocks until the producer
                            // signals. The event is reset straight after waking, so the next empty
                            // pass blocks again until a new Set.
-                           m_objDqueueWaitEvent.WaitOne();
-                           m_objDqueueWaitEvent.Reset();
+                           m_objDequeueWaitEvent.WaitOne();
+                           m_objDequeueWaitEvent.Reset();
                        }
                    }
                    catch (Exception ee)
@@ -317,10 +317,10 @@ namespace TORTEZA.OLMReader
                l_objZipFileStream = null;
                l_objOffsetEntry = null;
                METHOD_NAME = null;
-               // m_objDqueueEvent signals that this consumer has finished. It is set in finally,
+               // m_objDequeueEvent signals that this consumer has finished. It is set in finally,
                // so waiters are released on error too.
-               m_objDqueueEvent.Set();
-               m_objDqueueWaitEvent.Reset();
+               m_objDequeueEvent.Set();
+               m_objDequeueWaitEvent.Reset();
 
            }
        }

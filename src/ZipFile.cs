@@ -110,7 +110,7 @@ namespace TORTEZA.OLMReader
         /// Being a manual-reset event, it stays signalled after Set until it is reset, so a Set
         /// made before the consumer waits is not lost.
         /// </summary>
-        ManualResetEvent m_objDqueueWaitEvent = new ManualResetEvent(false);
+        ManualResetEvent m_objDequeueWaitEvent = new ManualResetEvent(false);
         #endregion
 
         #region Properties
@@ -140,7 +140,7 @@ namespace TORTEZA.OLMReader
         private Queue m_objQueue = new Queue();
         private object m_objCurrentPercent = 0;
         private ManualResetEvent m_objSingleEvent = null;
-        private ManualResetEvent m_objDqueueEvent = null;
+        private ManualResetEvent m_objDequeueEvent = null;
         private string m_strZone = "";
         private string m_strTimeToReturn = "00.00";
         public static int m_intErrorCount;
@@ -237,7 +237,7 @@ namespace TORTEZA.OLMReader
                     p_objScanParams.m_ObjScanObjectList, ref m_objScanObject);
 
                 // event to wait for dequeue method.
-                m_objDqueueEvent = new ManualResetEvent(false);
+                m_objDequeueEvent = new ManualResetEvent(false);
 
                 // This must run before the workers start, because the marker check compares each
                 // candidate header against the version bytes stored here.
@@ -280,13 +280,13 @@ namespace TORTEZA.OLMReader
                 // Every worker has signalled its done event by now, so no more offsets will be
                 // enqueued. Clearing m_breadQueue and then setting the wait event lets the
                 // consumer wake, empty what remains and finish. The scan then blocks until the
-                // consumer signals m_objDqueueEvent.
+                // consumer signals m_objDequeueEvent.
                 m_objLogFile.LogInformation("Scan:enqueue entries completed.\n");
                 // This must be cleared before the event is set. Otherwise the consumer could wake,
                 // see the flag still true, and wait again with nobody left to signal it.
                 m_breadQueue = false;
-                m_objDqueueWaitEvent.Set();
-                m_objDqueueEvent.WaitOne();
+                m_objDequeueWaitEvent.Set();
+                m_objDequeueEvent.WaitOne();
                 m_objLogFile.LogInformation("Scan:Dequeue entries completed.\n");
 
                 try
@@ -537,7 +537,7 @@ namespace TORTEZA.OLMReader
                                     {
                                         m_objQueue.Enqueue(objZipEntryOffset);
                                         objZipEntryOffset = null;
-                                        m_objDqueueWaitEvent.Set();
+                                        m_objDequeueWaitEvent.Set();
                                     }
                                 }
 
@@ -622,7 +622,7 @@ namespace TORTEZA.OLMReader
                                         {
                                             m_objQueue.Enqueue(objZipEntryOffset);
                                             objZipEntryOffset = null;
-                                            m_objDqueueWaitEvent.Set();
+                                            m_objDequeueWaitEvent.Set();
                                         }
                                         // The open entry is queued; the next worker queues the rest.
                                         bisCheckZipName = true;
@@ -664,7 +664,7 @@ namespace TORTEZA.OLMReader
                         {
                             m_objQueue.Enqueue(objZipEntryOffset);
                             objZipEntryOffset = null;
-                            m_objDqueueWaitEvent.Set();
+                            m_objDequeueWaitEvent.Set();
                         }
                     }
                 }
@@ -684,7 +684,7 @@ namespace TORTEZA.OLMReader
                 // The done event is always set, even after an exception. Otherwise scan would wait
                 // on it forever. The consumer is also woken so it can recheck its exit conditions.
                 oThreadParams.m_doneEvent.Set();
-                m_objDqueueWaitEvent.Set();
+                m_objDequeueWaitEvent.Set();
             }
         }
 

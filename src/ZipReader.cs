@@ -189,8 +189,8 @@ namespace TORTEZA.OLMReader
             m_objZipFile.eNote -= new ZipFile.NoteFoundDel(this.NoteFound);
             m_objZipFile.eNote += new ZipFile.NoteFoundDel(this.NoteFound);
 
-            m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
-            m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
+            m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMethod);
+            m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMethod);
 
             m_objZipFile.eGetMailBox -= new ZipFile.MailboxFound(this.GetMailBoxMethod);
             m_objZipFile.eGetMailBox += new ZipFile.MailboxFound(this.GetMailBoxMethod);
@@ -360,7 +360,7 @@ namespace TORTEZA.OLMReader
         /// calls the percentage found
         /// </summary>
         /// <param name="p_intPercent"></param>
-        private void UpdatePercentageMwthod(int p_intPercent)
+        private void UpdatePercentageMethod(int p_intPercent)
         {
             try
             {
@@ -898,8 +898,8 @@ namespace TORTEZA.OLMReader
                 m_objZipFile.eNote -= new ZipFile.NoteFoundDel(this.NoteFound);
                 m_objZipFile.eNote += new ZipFile.NoteFoundDel(this.NoteFound);
 
-                m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
-                m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMwthod);
+                m_objZipFile.ePecentage -= new ZipFile.UpdatePercentage(this.UpdatePercentageMethod);
+                m_objZipFile.ePecentage += new ZipFile.UpdatePercentage(this.UpdatePercentageMethod);
 
                 m_objZipFile.eGetMailBox -= new ZipFile.MailboxFound(this.GetMailBoxMethod);
                 m_objZipFile.eGetMailBox += new ZipFile.MailboxFound(this.GetMailBoxMethod);
