@@ -267,11 +267,11 @@ namespace TORTEZA.OLMReader
 							int iRecInterval = monthlyRecur.Interval;
 							if (monthlyRecur.NoEndDate == true)
 							{
-								if (recSubType == RecSubType.Type1)
+								if (recSubType == RecSubType.Absolute)
 								{
 									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
-								else if (recSubType == RecSubType.Type2)
+								else if (recSubType == RecSubType.Relative)
 								{
 									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
@@ -279,11 +279,11 @@ namespace TORTEZA.OLMReader
 							else
 							{
 								dRecEndDate = recItem.RecurrenceEndDate;
-								if (recSubType == RecSubType.Type1)
+								if (recSubType == RecSubType.Absolute)
 								{
 									strRecPattern = "Occurs day " + monthlyRecur.DayOfMonth + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
-								else if (recSubType == RecSubType.Type2)
+								else if (recSubType == RecSubType.Relative)
 								{
 									strRecPattern = "Occurs the " + monthlyRecur.RepeatforUnit + " of every " + iRecInterval + " months effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
@@ -300,7 +300,7 @@ namespace TORTEZA.OLMReader
 							if (yearlyRecur.NoEndDate == true)
 							{
 								
-								if (recSubType == RecSubType.Type1)
+								if (recSubType == RecSubType.Absolute)
 								{
 									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + dRecStartDate.ToShortDateString() + " from " + strTimings;
 								}
@@ -312,7 +312,7 @@ namespace TORTEZA.OLMReader
 							else
 							{
 								dRecEndDate = recItem.RecurrenceEndDate;
-								if (recSubType == RecSubType.Type1)
+								if (recSubType == RecSubType.Absolute)
 								{
 									strRecPattern = "Occurs every " + yearlyRecur.MonthOfYearEnum.ToString() + " " + yearlyRecur.DayOfMonth + " effective " + dRecStartDate.ToShortDateString() + " until " + dRecEndDate.ToShortDateString() + " from " + strTimings;
 								}
