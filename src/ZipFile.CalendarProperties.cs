@@ -11,7 +11,6 @@ namespace TORTEZA.OLMReader
 	using System.Collections;
 	using System.Diagnostics;
 	using System.Runtime.InteropServices;
-	using System.Runtime.CompilerServices;
 	
 	/// <summary>
 	/// Class to access the OLM file
@@ -21,7 +20,6 @@ namespace TORTEZA.OLMReader
 	public partial class ZipFile
 	{
 		#region Read Calendar Properties
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void readCalendarProperties(string xmlData, FolderID p_objFolderID, ref Hashtable p_objIDList, string p_strFolderPath)
 		{
 			string strMethodName = "readCalendarProperties";
@@ -144,7 +142,6 @@ namespace TORTEZA.OLMReader
 		#endregion
 
 		#region Set Appointment Recurrence
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetRecurrenceString(ref AppointmentItem p_objAppointmentItem)
 		{
 			string strMethodName = "readCalendarProperties";
@@ -344,7 +341,6 @@ namespace TORTEZA.OLMReader
 		#endregion
 
 		#region Map Weekdays
-		[MethodImpl(MethodImplOptions.NoInlining)]		
 		private void MapWeekDays(ref string p_weekDays)
 		{
 			string strMethodName = "MapWeekDays";
@@ -394,7 +390,6 @@ namespace TORTEZA.OLMReader
 		
 		#endregion
 		#region Read Calendar On Demand
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ReadCalendarPropertiesOnDemand(string xmlData, AppointmentID p_objID, ref AppointmentItem p_objAppointment, TORTEZA.MailExaminerCommon.Mode p_objMode, string p_strFolderPath, ZipFileObjectEntry p_oZipEntry)
 		{
 			string strMethodName = "ReadCalendarPropertiesOnDemand";
@@ -485,7 +480,6 @@ namespace TORTEZA.OLMReader
 		}
 		#endregion
 		#region Add Calendar to PST(Exec)
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void addCalendartoPSTExec(XmlElement oCalendarElement, ref AppointmentItem p_objAppointmentItem, TORTEZA.MailExaminerCommon.Mode p_objMode, string p_strFolderPath)
 		{
 			m_objLogFile.LogError(CLASS_NAME," === IN addCalendartoPSTExec ", "");
@@ -877,7 +871,6 @@ namespace TORTEZA.OLMReader
 		}
 		#endregion
 		#region "Set Weekly Recurrence Object"
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void setWeeklyRecurrence(RecProperties p_objRecProp, ref Weekly p_objWeekly)
 		{
 			string strMethodName = "setWeeklyRecurrence";

@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.IO;
 using TORTEZA.SysReader2Helper;
 using TORTEZA.MailExaminerCommon;
-using System.Runtime.CompilerServices;
 
 
 namespace TORTEZA.OLMReader
@@ -27,7 +26,6 @@ namespace TORTEZA.OLMReader
         /// reloaded later. Each contact's position in the entry is kept against its unique ID for
         /// that reload.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateContacts(FileStream p_objZipFileStream)
         {
             string METHOD_NAME = "CreateContacts";
@@ -261,7 +259,6 @@ namespace TORTEZA.OLMReader
         /// picking the node at the position recorded for p_objContactId. The caller's item is
         /// filled in place. If anything fails, it is left partly filled and the error is logged.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateContactOnDemand(ZipFileObjectEntry p_objZipEntry, ContactID p_objContactId,ref ContactItem p_objContact)
         {
             string METHOD_NAME = "CreateContactOnDemand";
@@ -395,7 +392,6 @@ namespace TORTEZA.OLMReader
         /// </summary>
         /// <param name="p_objContactNode"></param>
         /// <param name="p_objContactItem"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessingSingleNode(XmlNode p_objContactNode, ref ContactItem p_objContactItem)
         {
             string METHOD_NAME = "ProcessingSingleNode";
@@ -748,7 +744,6 @@ namespace TORTEZA.OLMReader
         /// reporting are left to readCalendarProperties, which fills the position map kept for
         /// on-demand reloads.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void CreateCalendars(FileStream zipFile)
         {
             string METHOD_NAME = "CreateCalendars";
@@ -824,7 +819,6 @@ namespace TORTEZA.OLMReader
         /// Reloads one appointment by reading its entry's byte range again from a newly opened
         /// stream. The stream is closed in finally whatever happens.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateCalendarOnDemand(ZipFileObjectEntry p_objZipEntry, AppointmentID p_objAppointmentId, ref AppointmentItem p_objAppointment, Mode p_objmode)
         {
             string METHOD_NAME = "CreateCalendarOnDemand";

@@ -24,7 +24,6 @@ namespace TORTEZA.OLMReader
     {
        #region IsPKMarkerFound
        //Function to identify valid header (zip data)
-       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
        private bool IsPKMarkerFound(ref byte[] p_bytMailData, ref int p_iIndex, ref bool isPkFound, ref long f_lOffset)
        {
 
@@ -65,7 +64,6 @@ namespace TORTEZA.OLMReader
 
        #region checkValidPK
        //Function to check if identified header is a PK header
-       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
        private bool checkValidPK(ref byte[] p_bytMailData, ref int p_iIndex, ref long f_lOffset)
        {
            string l_strFileName = null, l_strHeaderFileName = null;
@@ -108,7 +106,6 @@ namespace TORTEZA.OLMReader
 
        #region init_ZipLocalHeader
        //Function to identify the file name from the PK header using offset 
-       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
        private string init_ZipLocalHeader(int startOffset)
        {
            string METHOD_NAME = "initZipLocalHeader";
@@ -184,7 +181,6 @@ namespace TORTEZA.OLMReader
        #endregion
         #region dequeue offset
        //Thread for Dequeue operation
-       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
        private void DeQueueFileEntry()
        {
            // This is the consumer side of the offset queue. It runs until m_breadQueue goes false,
@@ -329,7 +325,6 @@ namespace TORTEZA.OLMReader
 
         #region SetLocalHeader
         //Function to initialize currect Zip Local Header
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SetLocalHeader(ref ZipEntryOffset p_objOffsetEntry)
         {
             string METHOD_NAME = "SetLocalHeader";
@@ -357,7 +352,6 @@ namespace TORTEZA.OLMReader
         /// </summary>
         /// <param name="p_objZipFileStream"></param>
         /// <param name="p_objOffsetEntry"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Read_FileEntry(FileStream p_objZipFileStream, ZipEntryOffset p_objOffsetEntry)
         {
             string METHOD_NAME = "Read_FileEntry";
@@ -504,7 +498,6 @@ namespace TORTEZA.OLMReader
         #endregion
 
         #region GetXmlData
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool GetXmlData(FileStream p_objZipFileStream, ZipEntryOffset p_oOffsetEntry,
             ref XmlDocument p_oXmlDoc, ref string p_sFolderPath)
         {
@@ -631,7 +624,6 @@ namespace TORTEZA.OLMReader
         ///  Read Email item.
         /// </summary>
         /// <param name="p_objOffsetEntry"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ReadMail(FileStream p_objZipFileStream, ZipEntryOffset p_oOffsetEntry)
         {
             string METHOD_NAME = "ReadMail";
@@ -774,7 +766,6 @@ namespace TORTEZA.OLMReader
         /// </summary>
         /// <param name="p_oMail"></param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private Mail ReadMail2(ZipFileObjectEntry p_objZipFileObject, GetParams p_oGetParams)
         {
             string METHOD_NAME = "ReadMail2";
@@ -1005,7 +996,6 @@ namespace TORTEZA.OLMReader
 
         #region FolderFound
         //Function to set  new found folders in folder list
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private FolderID FindFolder(string p_strFolderPath, ref FolderID p_objParentFolderID, FolderType p_objFolderType)
         {
             // This looks up a folder by path and creates it if missing. It recurses on the parent
@@ -1164,7 +1154,6 @@ namespace TORTEZA.OLMReader
         }
        #endregion
         #region readData
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string readData(FileStream p_objZipFileStream, long p_LStartOffset, long p_LEndOffset)
         {
             string METHOD_NAME = "readData";

@@ -20,7 +20,6 @@ namespace TORTEZA.OLMReader
         public delegate void TaskFoundDel(object p_obj);
         public delegate void UpdatePercentage(int p_iPercentatge);
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         static ZipFile()
         {
             m_objLogFile = new ExceptionLogger("TORTEZA.OLMReader");
@@ -29,7 +28,6 @@ namespace TORTEZA.OLMReader
         #endregion
 
         #region ProcessMails
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private uint ProcessFolderItem(TORTEZA.MailExaminerCommon.GetParams p_objGetParams, FolderID p_objFolderIds)
         {
             string METHOD_NAME = "GetFolderItems";
@@ -273,7 +271,6 @@ namespace TORTEZA.OLMReader
         /// it get the emails according to the folder id
         /// </summary>
         /// <param name="p_objFolderIds"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetFolderItems(FolderID p_objFolderIds)
         {
             uint uiItemCount = 0;
@@ -281,7 +278,6 @@ namespace TORTEZA.OLMReader
             return uiItemCount;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetFolderItems(TORTEZA.MailExaminerCommon.GetParams p_objGetParams,FolderID p_objFolderIds)
         {
             string METHOD_NAME = "GetFolderItems";
@@ -307,7 +303,6 @@ namespace TORTEZA.OLMReader
         /// i.e. will create import container.
         /// </summary>
         /// <param name="p_strDeSerialiseFilePath"></param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool DeSerialize(string p_strDeSerialiseFilePath,ref string p_sSrcPath,ref string p_sDestPath,ref System.Guid p_oReaderId)
         {
             string METHOD_NAME = "DeSerialize";
@@ -369,7 +364,6 @@ namespace TORTEZA.OLMReader
         /// <summary>
         /// function to get all the mailboxes
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetAllMailBoxes()
         {
             string METHOD_NAME = "GetAllMailBoxes";
@@ -393,7 +387,6 @@ namespace TORTEZA.OLMReader
         /// <summary>
         /// function to get all the folders
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public uint GetAllFolders(MailboxID p_objMailBoxId)
         {
             string METHOD_NAME = "GetAllFolders";

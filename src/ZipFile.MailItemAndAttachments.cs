@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Xml;
 using TORTEZA.Logger;
 using TORTEZA.SysMessagingItems;
@@ -24,7 +23,6 @@ namespace TORTEZA.OLMReader
         /// </summary>
         /// <param name="p_oAttachment"></param>
         /// <param name="p_strFolderPath"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void processEmbeddedAttachment(ref Attachment p_oAttachment, string p_strFolderPath)
         {
             // Writes the attached message to a temp file named after the attachment, parses it
@@ -111,7 +109,6 @@ namespace TORTEZA.OLMReader
         /// the XML document, then reads attachment bytes from the archive stream for entries
         /// belonging to this email.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private MailMessage createMailItem(XmlDocument p_objXmlDoc, string p_strFolder, System.IO.FileStream p_objZipFileStream, ref Mail p_objEmailItem, ref System.Collections.ArrayList p_objAttachmentPath, MailID p_objMailId, Mode p_objMode)
         {
             string strMethodName = "createMailItem";
@@ -541,7 +538,6 @@ namespace TORTEZA.OLMReader
         /// <param name="p_strEmlPath">The p_str eml path.</param>
         /// <param name="p_strXmlFileName">Name of the p_str XML file.</param>
         /// <param name="p_bEmlExist">if set to <c>true</c> [p_b eml exist].</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveEML(MailMessage f_objMail, string p_strDestFolderPath, ref string p_strEmlPath, string p_strXmlFileName, ref bool p_bEmlExist)
         {
             // The logged name is not this method's name, so errors from here appear under that
@@ -587,8 +583,6 @@ namespace TORTEZA.OLMReader
         /// <param name="f_strEmailPath">The f_str email path.</param>
         /// <param name="f_intAttachCount">The f_int attach count.</param>
         /// <returns></returns>
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool getMailAttachments(XmlDocument p_objXmlDoc, string f_strEmailPath, out int f_intAttachCount, ref System.Collections.ArrayList p_objAttachmentPath)
         {
 
@@ -712,8 +706,6 @@ namespace TORTEZA.OLMReader
         /// <param name="p_objZipFileStream">The p_obj zip file stream.</param>
         /// <param name="p_objOffsetEntry">The p_obj offset entry.</param>
         /// <param name="p_objData">The p_obj data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-
         private void readAttachmentBytes(System.IO.FileStream p_objZipFileStream, ZipEntryOffset p_objOffsetEntry, ref byte[] p_objData)
         {
             string strMethodName = "readAttachmentBytes";
@@ -774,7 +766,6 @@ namespace TORTEZA.OLMReader
         /// <returns>
         /// 	<c>true</c> if the entry is an attachment of the email; otherwise, <c>false</c>.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool addAttachment(System.IO.FileStream p_objZipFileStream, string p_strFileName, ZipEntryOffset p_objOffsetEntry, ref byte[] p_objData, ref string ContentID)
         {
             string strMethodName = "addAttachment";
@@ -858,7 +849,6 @@ namespace TORTEZA.OLMReader
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReadAttachment(AttachmentEntry p_objZipFileEntry, ref TORTEZA.SysMessagingItems.Attachment p_objAttachment, GetParams p_oGetParams)
         {
             string strMethodName = "ReadAttachment";
@@ -944,7 +934,6 @@ namespace TORTEZA.OLMReader
         /// <param name="p_objAttachObject">The p_obj attach object.</param>
         /// <param name="p_intCount">The p_int count.</param>
         /// <param name="p_strFilePath">The p_str file path.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void addAttachmentEMLMail(AttachmentObject p_objAttachObject, int p_intCount, string p_strFilePath)
         {
             string strMethodName = "addAttachmentEMLMail";

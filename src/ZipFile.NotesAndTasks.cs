@@ -23,7 +23,6 @@ namespace TORTEZA.OLMReader
         /// Fills a note from one note element: creation date, categories, plain and HTML body and
         /// title. Any error is logged and leaves the note as far as it was filled.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void processSingleNote(XmlNode p_objNode, ref NoteItem p_oNote)
         {
             string SOURCE = "createNote";
@@ -80,7 +79,6 @@ namespace TORTEZA.OLMReader
         /// Rebuilds one note on demand by reopening the archive, reading the same byte range again
         /// and picking the note by the position recorded for its ID.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void createNoteOnDemand(ZipFileObjectEntry p_objZipFileEntry, NoteID p_oNoteId, ref NoteItem p_oNote)
         {
             string SOURCE = "createNote";
@@ -196,7 +194,6 @@ namespace TORTEZA.OLMReader
         /// noteFoundHandler, and its ID is mapped to its 1-based position so createNoteOnDemand can
         /// find it again.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void createNote(FileStream p_objZipFileStream, ZipEntryOffset p_oOffsetEntry)
         {
             string SOURCE = "createNote";
@@ -361,7 +358,6 @@ namespace TORTEZA.OLMReader
         /// Scans the single task file at m_objTaskXML the same way createNote scans note files,
         /// announcing each task and indexing it by 1-based position under its folder.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateTasks(FileStream zipFile)
         {
             string SOURCE = "CreateTasks";
@@ -516,7 +512,6 @@ namespace TORTEZA.OLMReader
         /// Rebuilds one task on demand from the archive using the position recorded by CreateTasks;
         /// the folder path is built the same way so it matches the scanned task.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateTaskOnDemand(ZipFileObjectEntry p_objZipFileEntry, TaskID p_objTaskId, ref TaskItem p_objTask)
         {
             string SOURCE = "CreateTaskOnDemand";
@@ -621,7 +616,6 @@ namespace TORTEZA.OLMReader
         /// priority, reminder, categories and recurrence. An error is logged with the subject
         /// reached so far.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ProcessingSingleTaskNode(XmlNode p_objTaskNode, ref TaskItem p_objTaskItem)
         {
             string SOURCE = "ProcessingSingleTaskNode";
@@ -885,7 +879,6 @@ namespace TORTEZA.OLMReader
         /// Returns the inner text of the first element with the given name, or "" with a logged
         /// error when there is none.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string RetrieveGroupProperties(string p_PropertyName, XmlElement p_oDistListElement)
         {
             string output = null;
@@ -906,7 +899,6 @@ namespace TORTEZA.OLMReader
         /// <summary>
         /// Returns the value of the named attribute, or "" when the attribute is missing.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string RetrieveGroupMembers(string p_PropertyName, XmlNode p_oNode)
         {
             string output = null;
@@ -928,7 +920,6 @@ namespace TORTEZA.OLMReader
         /// Returns the named date converted to local time, as text; a missing or unparsable value
         /// gives DateTime.MinValue as text without conversion.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string readHeaderDateValues(string p_PropertyName, XmlElement p_oCalendarElement)
         {
             string output = null;
@@ -955,7 +946,6 @@ namespace TORTEZA.OLMReader
         /// Adds an offset given as "hours.minutes" text, e.g. "5.30" adds 5 hours 30 minutes to the
         /// parsed date; an empty offset adds nothing.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string readHeaderDateValues(string p_PropertyName, XmlElement p_oCalendarElement , string p_strTimeToReturn)
         {
             string output = null;
@@ -1013,7 +1003,6 @@ namespace TORTEZA.OLMReader
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private string ReplaceSpecialChar(string text)
         {
             string SOURCE = "ReplaceSpecialChar";

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Text;
 using System.IO;
 using System.IO.Compression;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using TORTEZA.MailExaminerCommon;
@@ -25,7 +24,6 @@ namespace TORTEZA.OLMReader
         /// a 20-byte name and a 28-byte extra field leaves StartOffset at 1000 + 30 + 20 + 28 =
         /// 1078.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void init_ZipLocalHeader(ref ZipEntryOffset p_objZipEntry, ref ZipLocalHeader p_objHeader)
         {
             string sModule = "initZipLocalHeader";
@@ -145,7 +143,6 @@ namespace TORTEZA.OLMReader
         /// null when processing is stopped or either id is unknown. Errors are logged, never
         /// thrown.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Mail processMail(GetParams p_objGetParams, MailID p_objMailId)
         {
             string sModule = "processMail";
@@ -182,7 +179,6 @@ namespace TORTEZA.OLMReader
             return objEmail;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Mail GetMail(MailID p_objMailID)
         {
             // A null GetParams passes no filter or mode options to the reader.
@@ -193,7 +189,6 @@ namespace TORTEZA.OLMReader
 
         #region Read MailObject With GetParams
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Mail GetMail(GetParams p_objGetParams, MailID p_objMailId)
         {
             Mail objEmail = processMail(p_objGetParams, p_objMailId);
@@ -209,7 +204,6 @@ namespace TORTEZA.OLMReader
         /// handler is registered. The stop flag is checked before each id. A failure on one id is
         /// logged and the loop moves on to the next.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetMailList(MailID[] p_objMailId)
         {
             string strMod = "GetMailList";
@@ -256,7 +250,6 @@ namespace TORTEZA.OLMReader
         /// Same as the overload without GetParams, but p_objGetParams is passed through to each
         /// read.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetMailList(GetParams p_objGetParams, MailID[] p_objMailId)
         {
 
@@ -313,7 +306,6 @@ namespace TORTEZA.OLMReader
         /// whose extension is .eml or .msg, in any letter case, are opened as embedded messages
         /// using the entry's folder path.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Attachment GetAttachment(AttachmentID p_objAttachmentId)
         {
             string strMod = "GetAttachment";
@@ -358,7 +350,6 @@ namespace TORTEZA.OLMReader
         /// <summary>
         /// Reads each attachment in turn and stops early once the stop flag is set.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetAttachmentsFromAttachmentIds(AttachmentID[] p_objAttachmentId)
         {
             string strMod = "GetAttachmentsFromAttachmentIds";
@@ -403,7 +394,6 @@ namespace TORTEZA.OLMReader
         /// appointment's unique id. When the calendar filter is on, applyFilter sets bIsOut to true
         /// to keep the item; false turns the result into null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public AppointmentItem GetCalendar(GetParams p_objGetParams, AppointmentID p_objAppointmentId)
         {
             string strMod = "GetCalendar";
@@ -459,7 +449,6 @@ namespace TORTEZA.OLMReader
         /// Returns the first contact entry in the folder whose id list holds the unique id, or
         /// null. No filter is applied to contacts.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ContactItem GetContactObject(ContactID p_objContactID)
         {
             string strMod = "GetContactObject";
@@ -507,7 +496,6 @@ namespace TORTEZA.OLMReader
         /// Returns the first matching task in the folder, or null. When bIsTaskFilter is set, a
         /// task the filter rejects also gives null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TaskItem GetTaskObject(GetParams p_objGetParams, TaskID p_objTaskID)
         {
             string strMod = "GetTaskObject";
@@ -565,7 +553,6 @@ namespace TORTEZA.OLMReader
         /// A note is counted only when a handler is registered and the note was found. With no
         /// handler the result is always 0. The stop flag is checked inside getNote, not here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint getNoteList(GetParams p_objGetParams, NoteID[] p_objNoteID)
         {
             string strMod = "getNoteList";
@@ -598,7 +585,6 @@ namespace TORTEZA.OLMReader
         /// Returns the first note entry in the folder whose id list holds the unique id, or null.
         /// Notes are not filtered.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public NoteItem getNote(GetParams p_objGetParams, NoteID p_objNoteID)
         {
             string strMod = "getNote";
@@ -643,7 +629,6 @@ namespace TORTEZA.OLMReader
         /// Counts only appointments that are both found and passed to a registered handler. An
         /// appointment the filter drops counts as not found.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetCalendarList(GetParams p_objGetParams, AppointmentID[] p_objCalenaderID)
         {
             string strMod = "GetCalendarList";
@@ -675,7 +660,6 @@ namespace TORTEZA.OLMReader
         /// <summary>
         /// Counts only contacts that are both found and passed to a registered handler.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetContactList(ContactID[] p_objContactID)
         {
             string strMod = "GetContactList";
@@ -708,7 +692,6 @@ namespace TORTEZA.OLMReader
         /// Counts only tasks that are both found, past the filter, and passed to a registered
         /// handler.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public uint GetTaskList(GetParams p_objGetParams, TaskID[] p_objTaskId)
         {
             string strMod = "GetTaskList";
@@ -743,7 +726,6 @@ namespace TORTEZA.OLMReader
         /// Saves the reader's scanned state. It returns false when stopped, when m_sPathToSave is
         /// empty, or on any error. An error can leave a partly written file behind.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Serialize(string p_strSerialiseFilePath, ref Guid p_oReaderId)
         {
             string strModule = "Serialize";

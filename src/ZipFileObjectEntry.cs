@@ -7,10 +7,8 @@ namespace TORTEZA.OLMReader
     [System.Serializable]
     public class ZipFileObjectEntry
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ZipFileObjectEntry() { }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ZipFileObjectEntry(ZipEntryOffset p_objOffset, object p_objId, FolderID p_objParentId, Hashtable p_objIdList)
         {
             this.m_objZipOffsetEntry = p_objOffset;
