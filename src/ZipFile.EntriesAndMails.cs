@@ -24,7 +24,7 @@ namespace TORTEZA.OLMReader
     {
        #region IsPKMarkerFound
        //Function to identify valid header (zip data)
-       private bool IsPKMarkerFound(ref byte[] p_bytMailData, ref int p_iIndex, ref bool isPkFound, ref long f_lOffset)
+       private bool IsPKMarkerFound(ref byte[] p_bytMailData, ref int p_iIndex, ref bool isPkFound, ref long p_lOffset)
        {
 
            // isPkFound tells the caller that the signature itself matched, even when the method
@@ -48,9 +48,9 @@ namespace TORTEZA.OLMReader
                        return true;
 
                    // When the version does not match, the header is checked again by entry name.
-                   // That check reopens the archive at f_lOffset, not at p_iIndex, so the caller
+                   // That check reopens the archive at p_lOffset, not at p_iIndex, so the caller
                    // must keep both pointing at the same header.
-                   return checkValidPK(ref p_bytMailData, ref p_iIndex, ref f_lOffset);
+                   return checkValidPK(ref p_bytMailData, ref p_iIndex, ref p_lOffset);
                }
            }
            catch (Exception ee)
@@ -64,7 +64,7 @@ namespace TORTEZA.OLMReader
 
        #region checkValidPK
        //Function to check if identified header is a PK header
-       private bool checkValidPK(ref byte[] p_bytMailData, ref int p_iIndex, ref long f_lOffset)
+       private bool checkValidPK(ref byte[] p_bytMailData, ref int p_iIndex, ref long p_lOffset)
        {
            string l_strFileName = null, l_strHeaderFileName = null;
            bool boolRes = false;
@@ -72,7 +72,7 @@ namespace TORTEZA.OLMReader
            {
                // The offset is cast to int here, so this check only works for headers that start
                // below Int32.MaxValue.
-               l_strFileName = init_ZipLocalHeader((int)f_lOffset);
+               l_strFileName = init_ZipLocalHeader((int)p_lOffset);
 
                l_strHeaderFileName = System.IO.Path.GetFileName(l_strFileName);
                // A null or empty name means the header could not be read, and it is treated as not
