@@ -499,7 +499,7 @@ namespace TORTEZA.OLMReader
                             i++, lCurrentChunk++)
                         {
                             bool bisPkMarkerFound = false;
-                            bool bisZipName = false;
+                            bool bisPkSignatureFound = false;
                             // The loop stops 6 bytes short of the buffer end because the marker
                             // check reads up to index + 5. Adding 5, with the 5-byte step back
                             // above, starts the next read at the first offset not checked here.
@@ -513,13 +513,13 @@ namespace TORTEZA.OLMReader
                             }
                             bisPkMarkerFound = IsPKMarkerFound(
                                 ref bytMailData, ref i,
-                                ref bisZipName, ref lCurrentChunk);
+                                ref bisPkSignatureFound, ref lCurrentChunk);
 
                             // A header found while an entry is open closes that entry at this
                             // offset, and the same header opens the next entry.
                             if (bisZipEntryStarted == true &&
                                 !bisZipEntryEnded
-                                && bisPkMarkerFound == true && bisZipName)
+                                && bisPkMarkerFound == true && bisPkSignatureFound)
                             {
                                 
                                 lZipEntryEndOffset = lCurrentChunk - 1;
@@ -549,12 +549,12 @@ namespace TORTEZA.OLMReader
                             else
                             {
                                 bisPkMarkerFound = IsPKMarkerFound(
-                                ref bytMailData, ref i, ref bisZipName, ref lCurrentChunk);
+                                ref bytMailData, ref i, ref bisPkSignatureFound, ref lCurrentChunk);
                                 // The first header seen in a chunk only opens an entry. Nothing is
                                 // queued until a second header closes it.
                                 if (bisZipEntryStarted == false &&
                                           !bisZipEntryEnded
-                                          && bisPkMarkerFound == true && bisZipName)
+                                          && bisPkMarkerFound == true && bisPkSignatureFound)
                                 {
                                     bisZipEntryStarted = true;
                                     lZipEntryOffset = lCurrentChunk;
@@ -596,7 +596,7 @@ namespace TORTEZA.OLMReader
                                 i++, lCurrentChunk++)
                             {
                                 bool bisPkMarkerFound = false;
-                                bool bisZipName = false;
+                                bool bisPkSignatureFound = false;
 
                                 if ((i + 6 >= bytMailData.Length) || m_bStopProcess)
                                 {
@@ -606,11 +606,11 @@ namespace TORTEZA.OLMReader
 
                                 bisPkMarkerFound = IsPKMarkerFound(
                                     ref bytMailData, ref i,
-                                     ref bisZipName, ref lCurrentChunk);
+                                     ref bisPkSignatureFound, ref lCurrentChunk);
 
                                 if (bisZipEntryStarted == true &&
                                     !bisZipEntryEnded
-                                    && bisPkMarkerFound == true && bisZipName)
+                                    && bisPkMarkerFound == true && bisPkSignatureFound)
                                 {
 
                                     lZipEntryEndOffset = lCurrentChunk - 1;
@@ -637,8 +637,8 @@ namespace TORTEZA.OLMReader
                                 else
                                 {
                                     bisPkMarkerFound = IsPKMarkerFound(
-                                    ref bytMailData, ref i, ref bisZipName, ref lCurrentChunk);
-                                    if (bisZipEntryStarted == false && bisPkMarkerFound != false && bisZipName)
+                                    ref bytMailData, ref i, ref bisPkSignatureFound, ref lCurrentChunk);
+                                    if (bisZipEntryStarted == false && bisPkMarkerFound != false && bisPkSignatureFound)
                                     {
                                         bisZipEntryStarted = true;
                                         lZipEntryOffset = lCurrentChunk;
