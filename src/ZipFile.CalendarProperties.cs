@@ -611,7 +611,7 @@ namespace TORTEZA.OLMReader
 					// The delta is read as seconds and converted to whole minutes; integer
 					// division truncates and the sign is dropped, so "-900" gives 15 and "-90"
 					// gives 1.
-					p_objAppointmentItem.ReminderMinutesBeforeStart = (int)Math.Abs(Convert.ToInt32(strRem1) / 60);
+					p_objAppointmentItem.ReminderMinutesBeforeStart = Math.Abs(Convert.ToInt32(strRem1) / 60);
 					strRem1 = null;
 				}
 			}
